@@ -1,0 +1,6 @@
+namespace TELTAFEN.BELMEZAProtocol;
+
+public class CMDValue
+{
+    
+}

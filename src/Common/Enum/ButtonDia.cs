@@ -1,0 +1,9 @@
+namespace TELTAFEN
+{
+    public enum ButtonDia
+    {
+        None,
+        OK,
+        OKCancle
+    }
+}

@@ -1,0 +1,9 @@
+namespace TELTAFEN.ObdeZo.Waveform
+{
+    public enum ShowMultiplier
+    {
+        None,
+        Show_T,
+        Show_S,
+    }
+}

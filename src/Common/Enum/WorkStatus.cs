@@ -1,0 +1,13 @@
+namespace TELTAFEN.ObdeZo.Waveform
+{
+    public enum WorkStatus
+    {
+        Stop,
+
+        Run,
+
+        Pause,
+
+        Recode,
+    }
+}

@@ -1,0 +1,8 @@
+namespace TELTAFEN.ObdeZo.Waveform
+{
+    internal enum ZoomAxis
+    {
+        X,
+        Y
+    }
+}

@@ -1,0 +1,8 @@
+using DorleDor.BELMEZAProtocol;
+
+namespace TELTAFEN.BELMEZAProtocol.BleManage;
+
+public class ManageBLEDev
+{
+    private ManageDevCMD[] cmd;
+}

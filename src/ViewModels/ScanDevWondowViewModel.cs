@@ -1,0 +1,12 @@
+namespace TELTAFEN.ViewModels
+{
+    public class ScanDevWondowViewModel : ViewModelBase
+    {
+        public ScanDevWondowViewModel()
+        {
+            
+        }
+
+
+    }
+}

@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace TELTAFEN.ViewModels;
+
+public class ViewModelBase : ObservableObject
+{
+}

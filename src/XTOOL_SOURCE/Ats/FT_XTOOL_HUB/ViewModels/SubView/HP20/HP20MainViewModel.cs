@@ -1,0 +1,8 @@
+namespace ViewModels.SubView.HP20;
+
+public class HP20MainViewModel:TELTAFEN.ViewModels.ViewModelBase
+{
+    public HP20MainViewModel()
+    {
+    }
+}
