@@ -4,13 +4,10 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using TELTAFEN.BELMEZAProtocol.HP15;
-using TELTAFEN.BELMEZAViews;
-using static TELTAFEN.AppView;
 using TELTAFEN.APPConstUtils;
-using TELTAFEN.BELMEZAProtocol.BLE;
 using System.Collections.Concurrent;
-using DorleDor.BELMEZALog;
 using DorleDor.BELMEZAProtocol;
+using DorleDor.BELMEZAProtocol.ProtocolConst;
 using DorleDor.BELMEZAUtils;
 using DorleDor;
 using TELTAFEN.BELMEZAProtocol;
@@ -47,7 +44,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 /* 暂停心跳 */
                 await StopHeart();
 
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_GET_THERMOSTAT_CYCLE_IND, new byte[] { }, 2000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Thermostat_Get, new byte[] { }, 2000);
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
                     return APPState.APPState_ERROR;
@@ -83,7 +80,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_GET_THERMOSTAT_CYCLE_IND, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Thermostat_Get, new byte[] { }, 1000);
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
                     return APPState.APPState_ERROR;
@@ -125,7 +122,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
 
                 Utils.ValueToArray(data, value, ref ptr);
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_SET_THERMOSTAT_CYCLE_IND, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Thermostat_Set, data, 1000);
 
                 return res;
 
@@ -176,7 +173,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
 
                 data[0] = parameters.PresetIndex;
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_SET_PRESET_IND, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Heat, data, 1000);
 
                 return res;
             }
@@ -198,7 +195,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 /* 暂停心跳 */
                 await StopHeart();
 
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_GET_REFLOW_SOLDERING_IND, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Reflow_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -258,7 +255,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_GET_REFLOW_SOLDERING_IND, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Reflow_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -363,7 +360,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 }
                 Utils.ValueToArray(data, parameters.CoolingTime, ref ptr);
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_SET_REFLOW_SOLDERING_IND, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Reflow_Set, data, 1000);
 
 
                 return res;
@@ -386,7 +383,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 /* 暂停心跳 */
                 await StopHeart();
 
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_BLE_NAME_IND, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_BleName_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -425,7 +422,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_BLE_NAME_IND, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_BleName_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -464,7 +461,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
 
                 byte[] data = Utils.PackStr(parameters.BleName, 20);
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_BLE_NAME_SET_ACK, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_BleName_Set, data, 1000);
 
 
                 return res;
@@ -487,7 +484,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)CmdConstHP15.CMD_HP15_GET_REAL_TIME_DATA, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Real_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using TELTAFEN.BELMEZAViews;
 
 namespace TELTAFEN.BELMEZAProtocol.HP15
 {

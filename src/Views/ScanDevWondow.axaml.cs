@@ -6,23 +6,9 @@ using System.CodeDom.Compiler;
 
 namespace TELTAFEN;
 
-public class ScanDevWondow : Window
+public partial class ScanDevWondow : Window
 {
     private ScanDevWondowViewModel viewModel;
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.1.0.0")]
-    internal global::Avalonia.Controls.Button btn_scan;
-
-[GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.1.0.0")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
-public void InitializeComponent(bool loadXaml = true)
-{
-if (loadXaml)
-{
-global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-}
-var nameScope = global::Avalonia.Controls.NameScopeExtensions.FindNameScope((global::Avalonia.LogicalTree.ILogical)this);
-btn_scan = nameScope?.Find<global::Avalonia.Controls.Button>("btn_scan");
-}
     public ScanDevWondow()
     {
         InitializeComponent();

@@ -40,7 +40,7 @@ public class ManageCMDBLEDev(ManageCMD cmd, MainViewModel viewModel)
         payload[0] = index; 
         Array.Copy(uuidBytes, 0, payload, 1, uuidBytes.Length);
         var (ret, re) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x03, payload, 30000);
-        if (ret == APPState.APPState_SUCCESS)
+        if (ret == APPState.APPState_OK)
         {
             DevModel concatDev = new DevModel()
             {
@@ -81,7 +81,7 @@ public class ManageCMDBLEDev(ManageCMD cmd, MainViewModel viewModel)
     public async Task<APPState> GetAllBle()
     {
         var (ret, recData) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x05, [], 1000);
-        if (ret != APPState.APPState_SUCCESS)
+        if (ret != APPState.APPState_OK)
         {
             return ret;
         }

@@ -5,6 +5,16 @@ namespace TELTAFEN.BELMEZAProtocol.DM40;
 
 public class ParametersDM40
 {
+    public static class AppGear
+    {
+        public const byte GearVol = 0;
+        public const byte GearCurr = 1;
+        public const byte GearRes = 2;
+        public const byte GearFre = 3;
+        public const byte GearCap = 4;
+        public const byte GearTemp = 5;
+    }
+
     public string BleName
     {
         get => bleName;

@@ -1,7 +1,7 @@
 using TELTAFEN.BELMEZAUtils;
 using DorleDor.BELMEZAProtocol;
 using DorleDor.BELMEZAUtils;
-using static TELTAFEN.APPConstUtils;
+using TELTAFEN.APPConstUtils;
 
 namespace TELTAFEN.BELMEZAProtocol.EL15
 {

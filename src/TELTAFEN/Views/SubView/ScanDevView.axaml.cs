@@ -162,7 +162,7 @@ public partial class ScanDevView : Window
                     subview_tip.Show("连接设备中...");
                     var rt = await cmd.ConnBle(connIndex, dev.Name, dev.Uuid);
 
-                    if (rt != EnumStartNtfCharaResult.UUID_OK)
+                    if (rt != APPConstUtils.APPState.APPState_OK)
                     {
                         subview_tip.ShowErr("连接设备失败,请重试");
                         return;

@@ -6,6 +6,7 @@ using Avalonia.VisualTree;
 using TELTAFEN.BELMEZAProtocol.DM40;
 using System;
 using System.Windows.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace TELTAFEN
 {
@@ -18,8 +19,8 @@ namespace TELTAFEN
 
         public DM40CurrentRanage()
         {
-            ButtonClickCommand = new RelayCommand(param => OnButtonClicked(param));
-            AcDCButtonClickCommand = new RelayCommand(param => OnAcDCButtonClicked(param));
+            ButtonClickCommand = new RelayCommand<object>(param => OnButtonClicked(param));
+            AcDCButtonClickCommand = new RelayCommand<object>(param => OnAcDCButtonClicked(param));
             InitializeComponent();
             this.DataContext = this;
         }

@@ -77,8 +77,8 @@ namespace TELTAFEN
 
         public ChartTypeViewSelectViewModel()
         {
-            CloseCommand = new RelayCommand(_ => OnClose());
-            SelectOptionCommand = new RelayCommand(OnSelectOption);
+            CloseCommand = new RelayCommand<object>(_ => OnClose());
+            SelectOptionCommand = new RelayCommand<object>(OnSelectOption);
             SetSelected(4);
         }
 

@@ -3,7 +3,6 @@ using TELTAFEN.ObdeZo.Waveform;
 using TELTAFEN.BELMEZAProtocol;
 using TELTAFEN.BELMEZAProtocol.BleManage;
 using TELTAFEN.BELMEZAProtocol.HP20;
-using TELTAFEN.BELMEZAProtocol.Utils;
 using TELTAFEN.BELMEZAUtils;
 using TELTAFEN.ViewModels;
 using DorleDor.BELMEZAProtocol.HP20;
@@ -11,7 +10,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using Bluetooth.BELMEZAService;
 using System.Collections.Generic;
 using System;
 using System.Linq;
@@ -175,7 +173,7 @@ namespace TELTAFEN
             if(parameters.InterfaceState==1)
             {
                 state = await manageCMD.GetThermostat();
-                if (state != APPState.SUCCESS)
+                if (state != APPState.APPState_OK)
                 {
                    await MessageBox.Show(this, "获取参数失败 " + state.ToString());
                    return;
@@ -184,7 +182,7 @@ namespace TELTAFEN
             else if(parameters.InterfaceState == 2)
             {
                 state = await manageCMD.GetReflow_HP20();
-                if (state != APPState.SUCCESS)
+                if (state != APPState.APPState_OK)
                 {
                     await MessageBox.Show(this, "获取参数失败 " + state.ToString());
                     return;
@@ -223,7 +221,7 @@ namespace TELTAFEN
             {
                 case 1:
                     this.state = await this.cmdbledev.DisBle(this.devModel.DevConnIndex, this.devModel.Uuid);
-                    if (this.state == APPState.SUCCESS)
+                    if (this.state == APPState.APPState_OK)
                     {
                         this.manageCMD._heartErr = 20;
                     }
@@ -231,7 +229,7 @@ namespace TELTAFEN
                 case 2:
                     this.subview_tipinfo.Show("连接设备中...");
                     this.state = await this.cmdbledev.ResConnBle(this.devModel.DevConnIndex, this.devModel.Name, this.devModel.Uuid);
-                    if (this.state != APPState.SUCCESS)
+                    if (this.state != APPState.APPState_OK)
                     {
                         this.subview_tipinfo.ShowErr("连接设备失败,请重试");
                     }

@@ -1,8 +1,6 @@
 using TELTAFEN.ObdeZo.Waveform;
 using TELTAFEN.BELMEZAProtocol;
-using TELTAFEN.BELMEZAProtocol.DCel;
 using TELTAFEN.BELMEZAProtocol.EL15;
-using TELTAFEN.BELMEZAProtocol.EL200;
 using TELTAFEN.BELMEZAUtils;
 using TELTAFEN.ViewModels;
 using Avalonia;
@@ -14,12 +12,10 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using DCeL._18O.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Threading.Tasks;
-using static TELTAFEN.MainView;
 
 namespace TELTAFEN
 {
@@ -113,8 +109,8 @@ namespace TELTAFEN
             if (parameters.MeasurementMode == 2 && parameters.WorkMode == 0)
             {
                 //放电电流
-                ErrorType errorType = await manageCMD.GetDischargeCurrent();
-                if (errorType != ErrorType.OK)
+                APPConstUtils.APPState errorType = await manageCMD.GetDischargeCurrent();
+                if (errorType != APPConstUtils.APPState.APPState_OK)
                 {
 
                     subview_tipinfo.ShowErr("获取放电电流失败");
@@ -143,7 +139,7 @@ namespace TELTAFEN
                 if (await TELTAFEN.BELMEZAUtils.MessageBox.ShowDialog("提示", "确定连接设备"))
                 {
                     state = await cmdbledev.ResConnBle(devModel.DevConnIndex, devModel.Name, devModel.Uuid);
-                    if (state != APPConstUtils.APPState.Success)
+                    if (state != APPConstUtils.APPState.APPState_OK)
                     {
                         subview_tipinfo.ShowErr("连接设备失败,请重试");
                         return;

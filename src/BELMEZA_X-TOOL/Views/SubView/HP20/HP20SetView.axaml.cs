@@ -1,6 +1,5 @@
 using TELTAFEN.ObdeZo.Waveform;
 using TELTAFEN.BELMEZAProtocol.HP20;
-using TELTAFEN.BELMEZAProtocol.HP20.jsNet;
 using TELTAFEN.BELMEZAUtils;
 using TELTAFEN.ViewModels;
 using Avalonia.Controls;
@@ -9,7 +8,7 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using System;
 using System.Threading.Tasks;
-using static TELTAFEN.APPConstUtils;
+using TELTAFEN.APPConstUtils;
 
 namespace TELTAFEN
 {
@@ -104,7 +103,7 @@ namespace TELTAFEN
 
         private async Task TipOK_Err()
         {
-            if (state == APPState.Success)
+            if (state == APPState.APPState_OK)
             {
                 await MessageBox.Show(this, "设置成功！");
             }

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
 using System.Windows.Input;
+using CommunityToolkit.Mvvm.Input;
 using Avalonia.Markup.Xaml;
 using System;
 using TELTAFEN.APPConstUtils;
@@ -30,13 +31,13 @@ public partial class DM40VoltageRange : UserControl
     public DM40VoltageRange()
     {
 
-        ButtonClickCommand = new RelayCommand(param =>
+        ButtonClickCommand = new RelayCommand<object>(param =>
         {
             OnButtonClicked(param);
 
         });
 
-        AcDCButtonClickCommand = new RelayCommand(param =>
+        AcDCButtonClickCommand = new RelayCommand<object>(param =>
         {
             OnAcDCButtonClicked(param);
 

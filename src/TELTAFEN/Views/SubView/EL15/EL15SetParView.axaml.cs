@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using System;
-using static TELTAFEN.APPConstUtils;
+using TELTAFEN.APPConstUtils;
 
 namespace TELTAFEN;
 

@@ -176,18 +176,18 @@ namespace TELTAFEN
             if (parameters.InterfaceState == 1)
             {
                 state = await manageCMD.GetThermostat();
-                if (state != APPState.SUCCESS)
+                if (state != APPState.APPState_OK)
                 {
-                    _ = await BELMEZAUtils.MessageBox.Show(this, "获取参数失败 " + state.ToString());
+                    await BELMEZAUtils.MessageBox.Show(this, "获取参数失败 " + state.ToString());
                     return;
                 }
             }
             else if (parameters.InterfaceState == 2)
             {
                 state = await manageCMD.GetReflow_HP15();
-                if (state != APPState.SUCCESS)
+                if (state != APPState.APPState_OK)
                 {
-                    _ = await BELMEZAUtils.MessageBox.Show(this, "获取参数失败 " + state.ToString());
+                    await BELMEZAUtils.MessageBox.Show(this, "获取参数失败 " + state.ToString());
                     return;
                 }
             }
@@ -226,7 +226,7 @@ namespace TELTAFEN
             {
                 case 1:
                     state = await cmdbledev.DisBle(devModel.DevConnIndex, devModel.Uuid);
-                    if (state == APPState.SUCCESS)
+                    if (state == APPState.APPState_OK)
                     {
                         manageCMD._heartErr = 20;
                     }
@@ -234,7 +234,7 @@ namespace TELTAFEN
                 case 2:
                     subview_tipinfo.Show("连接设备中...");
                     state = await cmdbledev.ResConnBle(devModel.DevConnIndex, devModel.Name, devModel.Uuid);
-                    if (state != APPState.SUCCESS)
+                    if (state != APPState.APPState_OK)
                     {
                         subview_tipinfo.ShowErr("连接设备失败,请重试");
                         return;
@@ -252,12 +252,12 @@ namespace TELTAFEN
                 if (await ManageLogData.SaveData_HP15(model.LineModels, devModel.Name))
                 {
                     var path = System.IO.Path.Combine(AppContext.BaseDirectory, "HP15");
-                    _ = await BELMEZAUtils.MessageBox.Show(this.GetVisualRoot() as Window, "文件保存成功,文件目录：" + path);
+                    await BELMEZAUtils.MessageBox.Show(this.GetVisualRoot() as Window, "文件保存成功,文件目录：" + path);
                 }
             }
             catch (Exception e)
             {
-                _ = await BELMEZAUtils.MessageBox.Show(this.GetVisualRoot() as Window, "文件保存失败" + e.ToString());
+                await BELMEZAUtils.MessageBox.Show(this.GetVisualRoot() as Window, "文件保存失败" + e.ToString());
             }
         }
     }

@@ -59,7 +59,7 @@ namespace TELTAFEN
                             break;
 
                     }
-                    if (state  == APPState.SUCCESS)
+                    if (state  == APPState.APPState_OK)
                     {
                         await MessageBox.Show(this, "设置成功！");
                     }
@@ -106,7 +106,7 @@ namespace TELTAFEN
                             break;
                     }
                     state = await cmd.SetReflow_HP15();
-                    if (state != APPState.SUCCESS)
+                    if (state != APPState.APPState_OK)
                     {
                         await MessageBox.Show(this, Strings.Strings.Tip_SetFail + state.ToString());
                         return;

@@ -6,7 +6,6 @@ using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using TELTAFEN.ViewModels;
 using TELTAFEN.BELMEZAProtocol.BleManage;
-using TELTAFEN.BELMEZAProtocol.Dev;
 using TELTAFEN.BELMEZAProtocol;
 
 

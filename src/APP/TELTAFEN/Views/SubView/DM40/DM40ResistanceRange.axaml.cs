@@ -7,6 +7,7 @@ using Avalonia.VisualTree;
 using TELTAFEN.BELMEZAProtocol.DM40;
 using TELTAFEN.APPConstUtils;
 using System.Windows.Input;
+using CommunityToolkit.Mvvm.Input;
 using TELTAFEN.BELMEZAUtils;
 
 namespace TELTAFEN
@@ -22,8 +23,8 @@ namespace TELTAFEN
         public int devModelIndex => parameters?.devModelIndex ?? 0;
         public DM40ResistanceRange()
         {
-            ButtonClickCommand = new RelayCommand(obj => OnButtonClicked(obj));
-            AcDCButtonClickCommand = new RelayCommand(obj => OnAcDCButtonClicked(obj));
+            ButtonClickCommand = new RelayCommand<object>(obj => OnButtonClicked(obj));
+            AcDCButtonClickCommand = new RelayCommand<object>(obj => OnAcDCButtonClicked(obj));
 
             InitializeComponent();
             DataContext = this;

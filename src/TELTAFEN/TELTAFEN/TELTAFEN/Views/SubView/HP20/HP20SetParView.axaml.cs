@@ -45,7 +45,7 @@ namespace TELTAFEN
                     }
                     parameters.ThermostatT5 = v;
                     state = await cmd.SetThermostatT5();
-                    if (state != APPConstUtils.APPState.POWER_ON)
+                    if (state != APPConstUtils.APPState.APPState_OK)
                     {
                         await MessageBox.Show(this, Strings.Strings.Tip_SetFail + state.ToString());
                     }
@@ -92,7 +92,7 @@ namespace TELTAFEN
                             break;
                     }
                     state = await cmd.SetReflow_HP20();
-                    if (state != APPConstUtils.APPState.POWER_ON)
+                    if (state != APPConstUtils.APPState.APPState_OK)
                     {
                         await MessageBox.Show(this, Strings.Strings.Tip_SetFail + state.ToString());
                     }

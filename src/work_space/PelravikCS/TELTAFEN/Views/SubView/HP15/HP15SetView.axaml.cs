@@ -111,7 +111,7 @@ public partial class HP15SetView : UserControl
 
     private async Task TipOK_Err()
     {
-        if (state == APPConstUtils.APPState.ok)
+        if (state == APPConstUtils.APPState.APPState_OK)
         {
             await MessageBox.Show(this, "设置成功！");
         }
