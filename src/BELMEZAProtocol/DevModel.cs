@@ -39,6 +39,7 @@ public class DevModel : INotifyPropertyChanged
         {
             if (value != name)
             {
+                name = value;
                 OnPropertyChanged("NameStr");
                 OnPropertyChanged("Name");
             }
@@ -54,6 +55,7 @@ public class DevModel : INotifyPropertyChanged
         {
             if (value != state)
             {
+                state = value;
                 OnPropertyChanged("ConnStateStr");
                 OnPropertyChanged("FontColor");
             }

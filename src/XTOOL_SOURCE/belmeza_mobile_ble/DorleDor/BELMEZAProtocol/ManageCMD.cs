@@ -79,7 +79,7 @@ namespace DorleDor.BELMEZAProtocol
             if (_pendingDict.TryGetValue(key, out var tcs))
             {
                 // 匹配到，返回结果
-                tcs.TrySetResult(frame);
+                tcs.TrySetResult(recEntity);
 
 
             }

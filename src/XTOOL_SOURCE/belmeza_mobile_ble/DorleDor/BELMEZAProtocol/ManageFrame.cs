@@ -311,11 +311,12 @@ namespace DorleDor.BELMEZAProtocol
         /// <summary> 解析校验码 </summary>
         private bool AnalyFrameCheck()
         {
-            if (frameStatu != AnalyFrameStatu.Data)
+            if (frameStatu != AnalyFrameStatu.Data || aBuf.Count <= offset)
             {
                 return false;
             }
             recEntity.SetCheck();
+            offset++;
             frameStatu = AnalyFrameStatu.Check;
 
             frameStatu = AnalyFrameStatu.Check;
