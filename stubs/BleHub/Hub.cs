@@ -21,6 +21,7 @@ public static class Hub
     };
     static readonly Instrument[] Slots = new Instrument[4];
     static readonly bool[] Connected = new bool[4];
+    static readonly List<TcpClient> Clients = new();
     static bool scanned;
     static TcpListener listener;
 
@@ -40,16 +41,33 @@ public static class Hub
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
         }
-        _ = Task.Run(AcceptLoop);
+        _ = Task.Run(() => AcceptLoop(listener));
     }
 
-    static async Task AcceptLoop()
+    /// <summary>Stops listening and drops every client, as when the hub program exits.</summary>
+    public static void Stop()
     {
-        while (true)
+        lock (Sync)
         {
-            var client = await listener.AcceptTcpClientAsync();
-            _ = Task.Run(() => Serve(client));
+            listener?.Stop();
+            listener = null;
+            Clients.ForEach(c => c.Close());
+            Clients.Clear();
         }
+    }
+
+    static async Task AcceptLoop(TcpListener server)
+    {
+        try
+        {
+            while (true)
+            {
+                var client = await server.AcceptTcpClientAsync();
+                lock (Sync) Clients.Add(client);
+                _ = Task.Run(() => Serve(client));
+            }
+        }
+        catch (Exception e) when (e is SocketException or ObjectDisposedException) { }
     }
 
     static async Task Serve(TcpClient client)
@@ -71,7 +89,7 @@ public static class Hub
                 }
             }
         }
-        catch (IOException) { }
+        catch (Exception e) when (e is IOException or ObjectDisposedException) { }
     }
 
     /// <summary>Cuts one request "EF idx dev(2) fn len(2) data chk" off the front of buf; skips bytes that start no valid frame.</summary>

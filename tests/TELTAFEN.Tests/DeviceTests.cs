@@ -1,0 +1,108 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using TELTAFEN.BELMEZAProtocol;
+using TELTAFEN.BELMEZAProtocol.DM40;
+using TELTAFEN.ViewModels;
+using Xunit;
+
+namespace TELTAFEN.Tests;
+
+public class DeviceTests
+{
+    static async Task<ScanDevView> Search(MainView main, MainViewModel vm)
+    {
+        var device = main.FindControl<DeviceView>("subview_device");
+        Ui.Click(Ui.Find<Button>(device).Single(b => Ui.Find<TextBlock>(b).Any(t => t.Text == "搜索设备")));
+        var scan = Assert.IsType<ScanDevView>(Assert.Single(main.OwnedWindows));
+        Assert.True(await TestSetup.WaitFor(() => vm.DevModels.Count == 4));
+        return scan;
+    }
+
+    static async Task<DevModel> Connect(ScanDevView scan, MainViewModel vm, string name)
+    {
+        int before = vm.Devices.Count;
+        Ui.Click(Ui.Find<Button>(scan).Single(b => b.Name == "btn_Conn" && ((ScanDevModel)b.DataContext).Name == name));
+        Assert.True(await TestSetup.WaitFor(() => vm.Devices.Count == before + 1));
+        return vm.Devices.Last();
+    }
+
+    [AvaloniaFact]
+    public async Task Search_lists_the_instruments_and_refresh_and_close_work()
+    {
+        var (main, vm) = await Ui.OpenMain();
+        var scan = await Search(main, vm);
+
+        Assert.Equal(["DM40C", "HP15", "HP20", "EL15"], vm.DevModels.Select(d => d.Name));
+        Assert.Equal(4, Ui.Find<Button>(scan).Count(b => b.Name == "btn_Conn"));
+
+        var bar = Ui.Find<Button>(scan).Where(b => b.Name != "btn_Conn").ToList();
+        Ui.Click(bar[0]);
+        Assert.Empty(vm.DevModels);
+        Assert.True(await TestSetup.WaitFor(() => vm.DevModels.Count == 4));
+
+        Ui.Click(bar[1]);
+        Assert.True(await TestSetup.WaitFor(() => !scan.IsVisible));
+    }
+
+    [AvaloniaFact]
+    public async Task Connecting_each_instrument_lists_it_with_its_model_and_starts_its_heartbeat()
+    {
+        var (main, vm) = await Ui.OpenMain();
+        var scan = await Search(main, vm);
+
+        foreach (var name in new[] { "DM40C", "HP15", "HP20", "EL15" })
+        {
+            await Connect(scan, vm, name);
+        }
+
+        Assert.Equal([0, 1, 2, 3], vm.Devices.Select(d => (int)d.DevConnIndex));
+        Assert.Equal(["型号：DM40C", "型号：HP15", "型号：HP20", "型号：EL15"], vm.Devices.Select(d => d.DevTypeModeStr));
+        Assert.All(vm.Devices, d => Assert.Equal("状态：已连接", d.ConnStateStr));
+        var dm40 = ((ManageCMD_DM40)vm.Devices[0].ManageDevCMD).Parameters;
+        Assert.True(await TestSetup.WaitFor(() => dm40.MainValueStr != "0" && dm40.BleName == "DM40C"));
+        var device = main.FindControl<DeviceView>("subview_device");
+        Assert.Contains(Ui.Find<TextBlock>(device), t => t.Text == "名称：EL15");
+    }
+
+    [AvaloniaFact]
+    public async Task Context_menu_disconnects_reconnects_and_deletes_a_device()
+    {
+        var (main, vm) = await Ui.OpenMain();
+        var dev = await Connect(await Search(main, vm), vm, "HP15");
+        var device = main.FindControl<DeviceView>("subview_device");
+        var card = Ui.Find<Border>(device).Single(b => b.ContextMenu != null && b.DataContext == dev);
+        card.ContextMenu.Open(card);
+        MenuItem Item(string header) => card.ContextMenu.Items.OfType<MenuItem>().Single(m => (string)m.Header == header);
+
+        Assert.Same(dev, Item("断开").CommandParameter);
+        Ui.ClickMenu(Item("断开"));
+        Assert.True(await TestSetup.WaitFor(() => dev.ConnStateStr == "状态：已断开"));
+
+        Ui.ClickMenu(Item("连接"));
+        Assert.True(await TestSetup.WaitFor(() => dev.ConnStateStr == "状态：已连接"));
+
+        Ui.ClickMenu(Item("删除"));
+        Assert.True(await TestSetup.WaitFor(() => vm.Devices.Count == 0));
+    }
+
+    [AvaloniaFact]
+    public async Task Operation_page_lays_out_one_page_per_device()
+    {
+        var (main, vm) = await Ui.OpenMain();
+        var scan = await Search(main, vm);
+        await Connect(scan, vm, "DM40C");
+        await Connect(scan, vm, "EL15");
+        var operation = main.FindControl<OperationView>("subview_operation");
+
+        vm.SelectedMenuIndex = 1;
+        Assert.Equal((2, 1), (vm.GridRows, vm.GridColumns));
+        Assert.IsType<DM40MainView>(vm.DevicePages[0]);
+        Assert.IsType<EL15MainView>(vm.DevicePages[1]);
+
+        vm.SelectedMenuIndex = 0;
+        await Connect(scan, vm, "HP20");
+        vm.SelectedMenuIndex = 1;
+        Assert.Equal((2, 2), (vm.GridRows, vm.GridColumns));
+        Assert.True(await TestSetup.WaitFor(() => Ui.Find<Avalonia.Controls.Primitives.UniformGrid>(operation).FirstOrDefault()?.Children.Count == 3));
+    }
+}
