@@ -21,7 +21,7 @@ public class DeviceTests
     static async Task<DevModel> Connect(ScanDevView scan, MainViewModel vm, string name)
     {
         int before = vm.Devices.Count;
-        Ui.Click(Ui.Find<Button>(scan).Single(b => b.Name == "btn_Conn" && ((ScanDevModel)b.DataContext).Name == name));
+        Ui.Click(await Ui.WaitFind<Button>(scan, b => b.Name == "btn_Conn" && ((ScanDevModel)b.DataContext).Name == name));
         Assert.True(await TestSetup.WaitFor(() => vm.Devices.Count == before + 1));
         return vm.Devices.Last();
     }
@@ -70,7 +70,7 @@ public class DeviceTests
         var (main, vm) = await Ui.OpenMain();
         var dev = await Connect(await Search(main, vm), vm, "HP15");
         var device = main.FindControl<DeviceView>("subview_device");
-        var card = Ui.Find<Border>(device).Single(b => b.ContextMenu != null && b.DataContext == dev);
+        var card = await Ui.WaitFind<Border>(device, b => b.ContextMenu != null && b.DataContext == dev);
         card.ContextMenu.Open(card);
         MenuItem Item(string header) => card.ContextMenu.Items.OfType<MenuItem>().Single(m => (string)m.Header == header);
 

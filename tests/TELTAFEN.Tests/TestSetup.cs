@@ -49,11 +49,45 @@ public static class Ui
         return (main, vm);
     }
 
+    /// <summary>Connects the named instrument as the scan window does, then opens the operation page and returns its device page.</summary>
+    public static async Task<(MainView main, MainViewModel vm, TELTAFEN.BELMEZAProtocol.DevModel dev, T page)> OpenPage<T>(string name) where T : Avalonia.Controls.Control
+    {
+        var (main, vm) = await OpenMain();
+        var ble = vm.ManageBleDevCmd;
+        await ble.StartScan();
+        for (int i = 0; i < 50 && !vm.DevModels.Any(d => d.Name == name); i++)
+        {
+            await ble.GetAllBle();
+        }
+        var found = vm.DevModels.First(d => d.Name == name);
+        Xunit.Assert.Equal(TELTAFEN.APPConstUtils.APPState.APPState_OK, await ble.ConnBle(vm.GetConnDevIndex(), found.Name, found.Uuid));
+        vm.SelectedMenuIndex = 1;
+        var page = Xunit.Assert.IsType<T>(Xunit.Assert.Single(vm.DevicePages));
+        Xunit.Assert.True(await TestSetup.WaitFor(() => page.IsLoaded));
+        return (main, vm, vm.Devices[0], page);
+    }
+
+    /// <summary>A left click with the headless mouse at the middle of the control.</summary>
+    public static void Press(Avalonia.Controls.Window window, Avalonia.Controls.Control control)
+    {
+        var at = control.TranslatePoint(new Avalonia.Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window).Value;
+        Avalonia.Headless.HeadlessWindowExtensions.MouseDown(window, at, Avalonia.Input.MouseButton.Left);
+        Avalonia.Headless.HeadlessWindowExtensions.MouseUp(window, at, Avalonia.Input.MouseButton.Left);
+    }
+
     public static void Click(Avalonia.Interactivity.Interactive control) =>
         control.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Controls.Button.ClickEvent));
 
     public static void ClickMenu(Avalonia.Controls.MenuItem item) =>
         item.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Controls.MenuItem.ClickEvent));
+
+    /// <summary>The first matching control once layout has made it.</summary>
+    public static async Task<T> WaitFind<T>(Avalonia.Visual root, Func<T, bool> match) where T : class
+    {
+        T found = null;
+        Xunit.Assert.True(await TestSetup.WaitFor(() => (found = Find<T>(root).FirstOrDefault(match)) != null));
+        return found;
+    }
 
     public static IEnumerable<T> Find<T>(Avalonia.Visual root) => Avalonia.VisualTree.VisualExtensions.GetVisualDescendants(root).OfType<T>();
 }

@@ -30,6 +30,7 @@ public partial class SetBleName : UserControl
             parameters.BleName = inputEntry.Text;
             IsEnabled = false;
             await manageCMD.SetBleName();
+            parameters.BleName = string.Empty;
             IsVisible = false;
         }
         catch (Exception ex) { return; }

@@ -31,6 +31,7 @@ namespace TELTAFEN
                 parameters.BleName = inputEntry.Text;
                 this.IsEnabled = false;
                 await manageCMD.SetBleName();
+                parameters.BleName = string.Empty;
                 this.IsVisible = false;
             }
             catch (Exception)
