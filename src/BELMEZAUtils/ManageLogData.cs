@@ -132,14 +132,11 @@ public class ManageLogData
 
             using (var writer = new StreamWriter(filePath, false))
             {
-                await writer.WriteLineAsync($",{lines![0].Unit},{lines[1].Unit},{lines[2].Unit}");
+                await writer.WriteLineAsync("," + string.Join(",", lines!.Select(line => line.Unit)));
                 for (int i = 0; i < lines[0].PointCount; i++)
                 {
                     string time = FormatTime(lines[0].LinePoints[i]);
-                    float first = lines[0].LinePoints[i].Y * lines[0].RMultiplier;
-                    float second = lines[1].LinePoints[i].Y * lines[1].RMultiplier;
-                    float third = lines[2].LinePoints[i].Y * lines[2].RMultiplier;
-                    await writer.WriteLineAsync($"{time},{first},{second},{third}");
+                    await writer.WriteLineAsync(time + "," + string.Join(",", lines.Select(line => line.LinePoints[i].Y * line.RMultiplier)));
                 }
 
                 return true;

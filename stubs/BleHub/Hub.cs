@@ -32,6 +32,9 @@ public static class Hub
         Thread.Sleep(Timeout.Infinite);
     }
 
+    /// <summary>The simulated instrument of that name, for what a user does on the instrument itself.</summary>
+    public static Instrument Find(string name) => Instruments.First(i => i.Name == name);
+
     /// <summary>Starts listening on 127.0.0.1; a second call does nothing.</summary>
     public static void Start(int port = 8888)
     {

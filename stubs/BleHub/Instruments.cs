@@ -9,7 +9,7 @@ public abstract class Instrument(string name, string uuid, ushort type, byte mod
     protected static readonly Random Rnd = new();
     DateTime last = DateTime.UtcNow;
 
-    public string Name { get; protected set; } = name;
+    public string Name { get; set; } = name;
     public string Uuid { get; } = uuid;
     public ushort Type { get; } = type;
     public byte Mode { get; } = mode;
@@ -146,8 +146,15 @@ public class HotPlate(string name, string uuid, bool hp20) : Instrument(name, uu
     readonly ushort[] thermostat = [150, 200, 250, 300];
     // heatT, heatTime, soakT, soakTime, reflowT, reflowTime, coolT, coolTime
     readonly ushort[] reflow = [150, 60, 180, 60, 230, 40, 50, 60];
-    readonly int interfaceState = hp20 ? 1 : 2;
+    int interfaceState = hp20 ? 1 : 2;
     int preset;
+
+    /// <summary>1 reflow, 2 thermostat, 4 repair: set on the platform itself, never by the app.</summary>
+    public int InterfaceState
+    {
+        get => interfaceState;
+        set => (interfaceState, clock) = (value, 0);
+    }
     double temp = 25, heatW, clock;
 
     int Stage

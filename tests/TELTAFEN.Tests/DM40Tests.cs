@@ -21,11 +21,11 @@ public class DM40Tests
         return new Page(main, vm, par, view, dev);
     }
 
-    static Button Button(Page p, DM40BtnUIDataItem item) => Ui.Find<Button>(p.View).Single(b => b.DataContext == item);
+    static Task<Button> Button(Page p, DM40BtnUIDataItem item) => Ui.WaitFind<Button>(p.View, b => b.DataContext == item);
 
     static async Task Gear(Page p, int button, byte gear)
     {
-        Ui.Click(Button(p, p.Vm.BtnDataItems[button]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[button]));
         Assert.True(await TestSetup.WaitFor(() => p.Par.GearValue == gear));
     }
 
@@ -35,7 +35,7 @@ public class DM40Tests
     public async Task Live_reading_follows_the_instrument()
     {
         var p = await Open();
-        if (p.Par.Hold == 1) Ui.Click(Button(p, p.Vm.BtnDataItems[0]));
+        if (p.Par.Hold == 1) Ui.Click(await Button(p, p.Vm.BtnDataItems[0]));
         await Gear(p, 4, ParametersDM40.AppGear.GearVol);
 
         var main = p.View.FindControl<TextBlock>("lab_main");
@@ -56,7 +56,7 @@ public class DM40Tests
                                                  && p.Vm.BtnDataItems[4].BgColor == ColorHelper.BgDefBrush));
         byte mode = p.Par.GearMode;
 
-        Ui.Click(Button(p, p.Vm.BtnDataItems[6]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[6]));
 
         Assert.True(await TestSetup.WaitFor(() => p.Par.GearMode == (mode == 0 ? 1 : 0)));
         await Gear(p, 8, 4);
@@ -87,13 +87,13 @@ public class DM40Tests
         var p = await Open();
         byte hold = p.Par.Hold, rel = p.Par.Rel;
 
-        Ui.Click(Button(p, p.Vm.BtnDataItems[0]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[0]));
         Assert.True(await TestSetup.WaitFor(() => p.Par.Hold != hold && p.Vm.IsRunStr == (hold == 0 ? "HOLD" : "RUN")));
-        Ui.Click(Button(p, p.Vm.BtnDataItems[3]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[3]));
         Assert.True(await TestSetup.WaitFor(() => p.Par.Rel != rel));
 
-        Ui.Click(Button(p, p.Vm.BtnDataItems[0]));
-        Ui.Click(Button(p, p.Vm.BtnDataItems[3]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[0]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[3]));
         Assert.True(await TestSetup.WaitFor(() => p.Par.Hold == hold && p.Par.Rel == rel));
     }
 
@@ -101,17 +101,17 @@ public class DM40Tests
     public async Task Quick_record_fills_the_next_slot_and_clears()
     {
         var p = await Open();
-        if (p.Par.Hold == 1) Ui.Click(Button(p, p.Vm.BtnDataItems[0]));
+        if (p.Par.Hold == 1) Ui.Click(await Button(p, p.Vm.BtnDataItems[0]));
         Assert.True(await TestSetup.WaitFor(() => p.Par.Hold == 0));
 
-        Ui.Click(Button(p, p.Vm.BtnDataItems[1]));
-        Ui.Click(Button(p, p.Vm.BtnDataItems[1]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[1]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[1]));
 
         Assert.NotEqual("", p.Vm.DataItems[1].Value);
         Assert.Equal("#FF9800", p.Vm.DataItems[1].Color);
         Assert.Equal("White", p.Vm.DataItems[0].Color);
         Assert.Equal("", p.Vm.DataItems[2].Value);
-        Ui.Click(Button(p, p.Vm.BtnDataItems[2]));
+        Ui.Click(await Button(p, p.Vm.BtnDataItems[2]));
         Assert.All(p.Vm.DataItems, d => Assert.Equal("", d.Value));
     }
 
@@ -123,12 +123,12 @@ public class DM40Tests
         await Gear(p, 6, ParametersDM40.AppGear.GearRes);
         Assert.True(await TestSetup.WaitFor(() => chart.LineModels[0].Unit == p.Par.GetUnit(p.Par.MainValueUnit) && chart.LineModels[0].PointCount > 2));
 
-        Ui.Click(Button(p, p.Vm.BtnDownDataItems[0]));
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[0]));
         Assert.NotEqual(WorkStatus.Run, chart.Workstatus);
-        Ui.Click(Button(p, p.Vm.BtnDownDataItems[0]));
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[0]));
         Assert.Equal(WorkStatus.Run, chart.Workstatus);
 
-        Ui.Click(Button(p, p.Vm.BtnDownDataItems[3]));
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[3]));
         Assert.Equal(0, chart.LineModels[0].PointCount);
         await Gear(p, 4, ParametersDM40.AppGear.GearVol);
     }
@@ -141,7 +141,7 @@ public class DM40Tests
         int before = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
         Assert.True(await TestSetup.WaitFor(() => Chart(p).LineModels[0].PointCount > 5));
 
-        Ui.Click(Button(p, p.Vm.BtnDownDataItems[2]));
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[2]));
 
         Assert.True(await TestSetup.WaitFor(() => Directory.Exists(folder) && Directory.GetFiles(folder).Length == before + 1));
         var rows = File.ReadAllLines(Directory.GetFiles(folder).OrderBy(File.GetLastWriteTime).Last());
@@ -155,7 +155,7 @@ public class DM40Tests
     {
         var p = await Open();
         var rename = p.View.FindControl<SetBleNameDM40>("subview_setname");
-        Ui.Click(Button(p, p.Vm.BtnDownDataItems[1]));
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[1]));
         Assert.True(rename.IsVisible);
         try
         {
@@ -165,8 +165,7 @@ public class DM40Tests
         }
         finally
         {
-            p.Par.BleName = "DM40C";
-            await ((ManageCMD_DM40)p.Dev.ManageDevCMD).SetBleName();
+            BleHub.Hub.Find("Bench1").Name = "DM40C";
         }
     }
 

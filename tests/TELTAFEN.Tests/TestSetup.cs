@@ -5,6 +5,7 @@ using TELTAFEN.ViewModels;
 
 [assembly: AvaloniaTestApplication(typeof(TELTAFEN.Tests.TestSetup))]
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace TELTAFEN.Tests;
 
@@ -29,10 +30,20 @@ public static class TestSetup
         return true;
     }
 
-    /// <summary>A MainViewModel whose TCP client has reached the stand-in hub.</summary>
+    static readonly List<MainViewModel> Opened = new();
+
+    /// <summary>A MainViewModel whose TCP client has reached the stand-in hub; the one of the test before is shut
+    /// down first, so that one program at a time talks to the hub, as in use.</summary>
     public static async Task<MainViewModel> ConnectedViewModel()
     {
+        foreach (var old in Opened)
+        {
+            foreach (var dev in old.Devices) dev.ManageDevCMD.Destroy();
+            old.TCP.Stop();
+        }
+        Opened.Clear();
         var vm = new MainViewModel();
+        Opened.Add(vm);
         Xunit.Assert.True(await WaitFor(() => vm.IsEnable));
         return vm;
     }
@@ -62,7 +73,7 @@ public static class Ui
         var found = vm.DevModels.First(d => d.Name == name);
         Xunit.Assert.Equal(TELTAFEN.APPConstUtils.APPState.APPState_OK, await ble.ConnBle(vm.GetConnDevIndex(), found.Name, found.Uuid));
         vm.SelectedMenuIndex = 1;
-        var page = Xunit.Assert.IsType<T>(Xunit.Assert.Single(vm.DevicePages));
+        var page = Xunit.Assert.IsAssignableFrom<T>(Xunit.Assert.Single(vm.DevicePages));
         Xunit.Assert.True(await TestSetup.WaitFor(() => page.IsLoaded));
         return (main, vm, vm.Devices[0], page);
     }

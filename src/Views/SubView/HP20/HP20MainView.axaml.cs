@@ -170,7 +170,7 @@ namespace TELTAFEN
         }
         private async void TargetTemp_PointerPressed(object sender, PointerPressedEventArgs e)
         {
-            if(parameters.InterfaceState==1)
+            if(parameters.InterfaceState==2)
             {
                 state = await manageCMD.GetThermostat();
                 if (state != APPState.APPState_OK)
@@ -179,7 +179,7 @@ namespace TELTAFEN
                    return;
                 }
             }
-            else if(parameters.InterfaceState == 2)
+            else if(parameters.InterfaceState == 1)
             {
                 state = await manageCMD.GetReflow_HP20();
                 if (state != APPState.APPState_OK)
