@@ -128,7 +128,15 @@ public static class Hub
     {
         if (idx == 0xFF) return HandleHub(fn, data);
         if (idx > 3 || Slots[idx] == null || !Connected[idx]) return Reply(idx, StatusBleSendErr, fn, []);
-        var answer = Slots[idx].Handle(fn, data);
+        byte[] answer;
+        try
+        {
+            answer = Slots[idx].Handle(fn, data);
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException or ArgumentException)
+        {
+            answer = null; // a request too short for its function
+        }
         return answer == null ? Reply(idx, StatusRetErr, fn, []) : Reply(idx, StatusOk, fn, answer);
     }
 

@@ -146,6 +146,9 @@ public class HotPlate(string name, string uuid, bool hp20) : Instrument(name, uu
     readonly ushort[] thermostat = [150, 200, 250, 300];
     // heatT, heatTime, soakT, soakTime, reflowT, reflowTime, coolT, coolTime
     readonly ushort[] reflow = [150, 60, 180, 60, 230, 40, 50, 60];
+
+    /// <summary>The reflow profile as stored on the platform (its own keys change it too).</summary>
+    public ushort[] Reflow => reflow;
     int interfaceState = hp20 ? 1 : 2;
     int preset;
 
@@ -186,7 +189,8 @@ public class HotPlate(string name, string uuid, bool hp20) : Instrument(name, uu
         switch (fn)
         {
             case 0xA3:
-                thermostat[data[0]] = BitConverter.ToUInt16(data, 1);
+                // index 4 (HP20's "T5") is the value of the preset in use
+                thermostat[data[0] < 4 ? data[0] : preset] = BitConverter.ToUInt16(data, 1);
                 return [];
             case 0xA4:
                 return thermostat.SelectMany(BitConverter.GetBytes).ToArray();

@@ -74,7 +74,7 @@ public class HPTests
     [AvaloniaTheory]
     [InlineData("HP15")]
     [InlineData("HP20")]
-    public async Task Settings_rename_set_T1_and_closing_reads_back(string name)
+    public async Task Settings_rename_set_T1_choose_lines_and_closing_reads_back(string name)
     {
         var p = await Open(name, 2);
         var settings = p.View.FindControl<UserControl>("subview_setview");
@@ -100,7 +100,161 @@ public class HPTests
         Assert.True(await TestSetup.WaitFor(() => p.Main.OwnedWindows.OfType<TipViewWindow>().Any()));
         p.Par.ThermostatT1 = (ushort)0;
 
+        Ui.Find<ComboBox>(settings).Single().SelectedIndex = 1;
+        Assert.Equal([true, false], Chart(p).LineModels.Select(l => l.IsShow));
+        Ui.Find<ComboBox>(settings).Single().SelectedIndex = 0;
+
         Ui.Click(Ui.Find<Button>(settings).First(b => b.Content as string == "✕"));
         Assert.True(await TestSetup.WaitFor(() => (ushort)p.Par.ThermostatT1 == t1 && !settings.IsVisible));
+    }
+
+    static async Task CloseMessages(Page p)
+    {
+        foreach (var w in p.Main.OwnedWindows.OfType<TipViewWindow>().ToList())
+        {
+            Assert.True(await TestSetup.WaitFor(() => !w.FindControl<Button>("btn_cacle").IsVisible));
+            Ui.Click(w.FindControl<Button>("btn_ok"));
+        }
+    }
+
+    [AvaloniaTheory]
+    [InlineData("HP15")]
+    [InlineData("HP20")]
+    public async Task Target_temperature_sets_the_thermostat_value_or_the_reflow_stage(string name)
+    {
+        var p = await Open(name, 2);
+        Ui.Click(await Button(p, p.Vm.BtnDataItems_Basic[0]));
+        Assert.True(await TestSetup.WaitFor(() => (int)p.Par.BackflowState == 0));
+        var popup = p.View.FindControl<UserControl>("subview_setparam");
+
+        ushort value = (ushort)(p.Par.ThermostatT1 == 190 ? 195 : 190);
+        Ui.Press(p.Main, TargetTile(p));
+        Assert.True(await TestSetup.WaitFor(() => popup.IsVisible));
+        popup.FindControl<TextBox>("txb_input").Text = value.ToString();
+        Ui.Click(await Ui.WaitFind<Button>(popup, b => b.Content as string == "确定"));
+        Assert.True(await TestSetup.WaitFor(() => (int)p.Par.TargetTemp == value && TargetTile(p).Text.StartsWith(value.ToString())));
+        await CloseMessages(p);
+        Ui.Click(await Ui.WaitFind<Button>(popup, b => b.Content as string == "取消"));
+
+        p.Plate.InterfaceState = 1;
+        Assert.True(await TestSetup.WaitFor(() => (int)p.Par.InterfaceState == 1 && (string)p.Vm.StateStr == "PH"));
+        ushort heat = (ushort)(p.Par.TargetTemp == 140 ? 145 : 140);
+        ushort coolTime = (ushort)(p.Plate.Reflow[7] == 70 ? 75 : 70);
+        p.Plate.Reflow[7] = coolTime; // changed on the platform after the page read the profile
+        Ui.Press(p.Main, TargetTile(p));
+        Assert.True(await TestSetup.WaitFor(() => popup.IsVisible));
+        popup.FindControl<TextBox>("txb_input").Text = heat.ToString();
+        Ui.Click(await Ui.WaitFind<Button>(popup, b => b.Content as string == "确定"));
+        Assert.True(await TestSetup.WaitFor(() => (int)p.Par.TargetTemp == heat && p.Plate.Reflow[0] == heat));
+        Assert.Equal(coolTime, p.Plate.Reflow[7]);
+        await CloseMessages(p);
+    }
+
+    [AvaloniaTheory]
+    [InlineData("HP15")]
+    [InlineData("HP20")]
+    public async Task Chart_starts_stops_clears_and_saves_temperature_and_power(string name)
+    {
+        var p = await Open(name, 2);
+        var chart = Chart(p);
+        var folder = Path.Combine(AppContext.BaseDirectory, name);
+        int before = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
+        Assert.True(await TestSetup.WaitFor(() => chart.LineModels[0].PointCount > 5));
+
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[2]));
+        Assert.True(await TestSetup.WaitFor(() => Directory.Exists(folder) && Directory.GetFiles(folder).Length == before + 1));
+        var rows = File.ReadAllLines(Directory.GetFiles(folder).OrderBy(File.GetLastWriteTime).Last());
+        Assert.Equal(",℃,W", rows[0]);
+        Assert.All(rows.Skip(1), r => Assert.Equal(3, r.Split(',').Length));
+        Assert.True(await TestSetup.WaitFor(() => p.Main.OwnedWindows.OfType<TipViewWindow>().Any()));
+        await CloseMessages(p);
+
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[0]));
+        Assert.NotEqual(WorkStatus.Run, chart.Workstatus);
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[0]));
+        Assert.Equal(WorkStatus.Run, chart.Workstatus);
+        Ui.Click(await Button(p, p.Vm.BtnDownDataItems[3]));
+        Assert.Equal(0, chart.LineModels[0].PointCount);
+    }
+
+    [AvaloniaTheory]
+    [InlineData("HP15")]
+    [InlineData("HP20")]
+    public async Task Ble_icon_disconnects_and_connects_after_confirming(string name)
+    {
+        var p = await Open(name, 2);
+        var tip = p.View.FindControl<TipView>("subview_tip");
+        var info = p.View.FindControl<TipInfo>("subview_tipinfo");
+        var icon = Ui.Find<Image>(p.View).Single(i => Grid.GetColumn(i) == 5 && i.Width == 25 && i.Height == 25);
+
+        Ui.Press(p.Main, icon);
+        Ui.Click(tip.FindControl<Button>("btn_ok"));
+        Assert.True(await TestSetup.WaitFor(() => !(bool)p.Par.BleConn && info.FindControl<TextBlock>("lab_tip").Text == "设备已经断开"));
+        await Task.Delay(2000);
+
+        Ui.Press(p.Main, icon);
+        Ui.Press(p.Main, icon);
+        Ui.Click(tip.FindControl<Button>("btn_ok"));
+        Assert.True(await TestSetup.WaitFor(() => (bool)p.Par.BleConn && info.FindControl<TextBlock>("lab_tip").Text == "蓝牙连接正常"));
+    }
+
+    static FrameEntity Reply(byte fn, byte[] data) => new() { Flag = 0xFF, DevIndex = 1, Dev = 0xFFFF, FrameFunction = fn, DataLenght = (ushort)data.Length, Data = data };
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task Real_time_reply_decodes_state_target_timer_fan_and_unit(bool hp20)
+    {
+        var cmd = new ManageCMD();
+        dynamic manager = hp20 ? new ManageCMD_HP20(cmd) : new ManageCMD_HP15(cmd);
+        manager.devModel = new DevModel { DevConnIndex = 1 };
+        manager.Parameters.InterfaceState = 2;
+        ushort stateInfo = 300 | 2 << 10 | 2 << 12;
+        ushort stateInfo2 = 5 | 3 << 6 | 1 << 13 | 1 << 14;
+        var data = new List<byte> { 0x2C, 0x01, 100 };
+        data.AddRange(hp20 ? [0xF0, 0x00] : [200]);
+        data.AddRange([4, 50, (byte)stateInfo, (byte)(stateInfo >> 8), (byte)stateInfo2, (byte)(stateInfo2 >> 8)]);
+
+        Task<APPState> pending = manager.GetRealTimeData();
+        await Task.Delay(50);
+        cmd.ReceFrame(Reply(0xAA, data.ToArray()));
+
+        Assert.Equal(APPState.APPState_OK, await pending);
+        dynamic par = manager.Parameters;
+        Assert.Equal(300, (int)par.PlatformTemperature);
+        Assert.Equal(300, (int)par.TargetTemp);
+        Assert.Equal(2, (int)par.BackflowState);
+        Assert.Equal(2, (int)par.InterfaceState);
+        Assert.Equal((3, 5), ((int)par.HeatTimeMin, (int)par.HeatTimeSec));
+        Assert.True(par.TempUnit);
+        Assert.Equal(50, (int)par.HeatingPower);
+        Assert.Equal(hp20 ? 240 : 200, (int)par.InputVoltage);
+        Assert.True(Convert.ToBoolean(par.FanState));
+    }
+
+    [Fact]
+    public async Task HP15_reflow_profile_in_fahrenheit_adds_and_removes_the_offsets()
+    {
+        var cmd = new ManageCMD();
+        var hp15 = new ManageCMD_HP15(cmd) { devModel = new DevModel { DevConnIndex = 1 } };
+        hp15.Parameters.TempUnit = true;
+        byte[] profile = [10, 60, 20, 90, 30, 0, 40, 5, 120, 0];
+
+        var get = hp15.GetReflow_HP15();
+        await Task.Delay(50);
+        cmd.ReceFrame(Reply(0xA7, profile));
+        Assert.Equal(APPState.APPState_OK, await get);
+
+        var par = hp15.Parameters;
+        Assert.Equal((258, 60), ((int)par.HeatingTemperature, (int)par.HeatingTime));
+        Assert.Equal((322, 90), ((int)par.HousingTemperature, (int)par.HousingTime));
+        Assert.Equal((476, 40), ((int)par.WeldingTemperature, (int)par.WeldingTime));
+        Assert.Equal((127, 120), ((int)par.CoolingTemperature, (int)par.CoolingTime));
+
+        var set = hp15.SetReflow_HP15();
+        await Task.Delay(50);
+        Assert.Equal(profile, cmd.SendEntity.Data);
+        cmd.ReceFrame(Reply(0xA6, []));
+        Assert.Equal(APPState.APPState_OK, await set);
     }
 }
