@@ -147,6 +147,9 @@ public class HotPlate(string name, string uuid, bool hp20) : Instrument(name, uu
     // heatT, heatTime, soakT, soakTime, reflowT, reflowTime, coolT, coolTime
     readonly ushort[] reflow = [150, 60, 180, 60, 230, 40, 50, 60];
 
+    /// <summary>T1..T4 as stored on the platform (its own keys change them too).</summary>
+    public ushort[] Thermostat => thermostat;
+
     /// <summary>The reflow profile as stored on the platform (its own keys change it too).</summary>
     public ushort[] Reflow => reflow;
     int interfaceState = hp20 ? 1 : 2;

@@ -23,10 +23,12 @@ public class DM40Tests
 
     static Task<Button> Button(Page p, DM40BtnUIDataItem item) => Ui.WaitFind<Button>(p.View, b => b.DataContext == item);
 
+    /// <summary>Switches to the gear, unless it is on already (a press then would cycle its mode).</summary>
     static async Task Gear(Page p, int button, byte gear)
     {
+        if (p.Par.GearValue == gear) return;
         Ui.Click(await Button(p, p.Vm.BtnDataItems[button]));
-        Assert.True(await TestSetup.WaitFor(() => p.Par.GearValue == gear));
+        Assert.True(await TestSetup.WaitFor(() => p.Par.GearValue == gear && p.Vm.BtnDataItems[button].BgColor == ColorHelper.BgSelBrush));
     }
 
     static WaveformUIModel Chart(Page p) => p.View.FindControl<BELMEZA_WaveForm>("belmeza_wave").model;
@@ -73,11 +75,12 @@ public class DM40Tests
         Ui.Press(p.Main, p.View.FindControl<TextBlock>("lab_gear"));
         Assert.True(range.IsVisible);
 
-        Ui.Press(p.Main, range.FindControl<Button>("b0"));
-        Assert.True(await TestSetup.WaitFor(() => p.Par.GearRange == 0 && p.Vm.GearStrStr == "600mV"));
-        Ui.Press(p.Main, range.FindControl<Button>("b8"));
-        Assert.True(await TestSetup.WaitFor(() => p.Par.GearMode == 0));
-        Ui.Press(p.Main, range.FindControl<Button>("b5"));
+        Ui.Click(range.FindControl<Button>("b0"));
+        Assert.True(await TestSetup.WaitFor(() => p.Par.GearRange == 0 && p.Vm.GearStrStr == "600mV"
+                                                 && range.FindControl<Button>("b0").Background == ColorHelper.BgSelBrush));
+        Ui.Click(range.FindControl<Button>("b8"));
+        Assert.True(await TestSetup.WaitFor(() => p.Par.GearMode == 0 && range.FindControl<Button>("b8").Background == ColorHelper.BgSelBrush));
+        Ui.Click(range.FindControl<Button>("b5"));
         Assert.True(await TestSetup.WaitFor(() => p.Vm.GearStrStr == "AUTO"));
     }
 
@@ -178,19 +181,18 @@ public class DM40Tests
         var icon = p.View.FindControl<Image>("img_ble");
 
         Ui.Press(p.Main, icon);
-        Assert.True(tip.IsVisible);
-        Ui.Click(tip.FindControl<Button>("btn_ok"));
+        await Ui.Confirm(tip);
         Assert.True(await TestSetup.WaitFor(() => !p.Par.bleConn && info.IsVisible && info.FindControl<TextBlock>("lab_tip").Text == "设备已经断开"));
         await Task.Delay(2000); // the page greets a reconnection only after more than ten missed heartbeats
 
-        Ui.Press(p.Main, icon);
+        Ui.Press(p.Main, info);
         Assert.False(info.IsVisible);
         Ui.Press(p.Main, icon);
-        Ui.Click(tip.FindControl<Button>("btn_ok"));
+        await Ui.Confirm(tip);
         Assert.True(await TestSetup.WaitFor(() => p.Par.bleConn && info.FindControl<TextBlock>("lab_tip").Text == "蓝牙连接正常"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void Voltage_button_cycles_DC_AC_and_AC_plus_DC_except_on_the_A_model()
     {
         var par = new ParametersDM40 { GearValue = 0, GearRange = 3, GearMode = 2 };
@@ -209,7 +211,7 @@ public class DM40Tests
         Assert.Equal((0, 6, 0), (par.SetGearValue, par.SetGearRange, par.SetGearMode));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void Resistance_button_keeps_and_toggles_its_own_mode()
     {
         var par = new ParametersDM40 { GearValue = 0, Rgearmode = 1 };
@@ -222,7 +224,7 @@ public class DM40Tests
         Assert.Equal((2, 4, 0), (par.SetGearValue, par.SetGearRange, par.SetGearMode));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void Main_value_is_decoded_with_sign_power_and_overload()
     {
         var par = new ParametersDM40();

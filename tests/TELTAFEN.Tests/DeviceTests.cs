@@ -105,4 +105,20 @@ public class DeviceTests
         Assert.Equal((2, 2), (vm.GridRows, vm.GridColumns));
         Assert.True(await TestSetup.WaitFor(() => Ui.Find<Avalonia.Controls.Primitives.UniformGrid>(operation).FirstOrDefault()?.Children.Count == 3));
     }
+
+    [AvaloniaFact]
+    public async Task Requests_sent_at_once_from_several_threads_all_get_their_replies()
+    {
+        var vm = await TestSetup.ConnectedViewModel();
+        var ble = vm.ManageBleDevCmd;
+        var results = await Task.WhenAll(Enumerable.Range(0, 60).Select(i => Task.Run(() => (i % 3) switch
+        {
+            0 => ble.Pin(),
+            1 => ble.StopScan(),
+            _ => ble.GetConnBle(),
+        })));
+
+        Assert.All(results.Where(r => r != APPConstUtils.APPState.APPState_CMD_WaitRepeat), r => Assert.Equal(APPConstUtils.APPState.APPState_OK, r));
+        Assert.True(results.Count(r => r == APPConstUtils.APPState.APPState_OK) >= 3);
+    }
 }

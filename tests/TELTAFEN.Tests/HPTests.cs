@@ -87,6 +87,7 @@ public class HPTests
             settings.FindControl<TextBox>("txb_bleName").Text = "Plate9";
             Ui.Click(set[0]);
             Assert.True(await TestSetup.WaitFor(() => p.Plate.Name == "Plate9" && (string)p.Vm.BleName == "Plate9"));
+            await CloseMessages(p);
         }
         finally
         {
@@ -98,14 +99,15 @@ public class HPTests
         Assert.Equal(t1, (ushort)p.Par.ThermostatT1);
         Ui.Click(set[1]);
         Assert.True(await TestSetup.WaitFor(() => p.Main.OwnedWindows.OfType<TipViewWindow>().Any()));
-        p.Par.ThermostatT1 = (ushort)0;
+        Assert.Equal(t1, p.Plate.Thermostat[0]);
+        p.Plate.Thermostat[0] = (ushort)(t1 + 5); // changed on the platform while the settings are open
 
         Ui.Find<ComboBox>(settings).Single().SelectedIndex = 1;
         Assert.Equal([true, false], Chart(p).LineModels.Select(l => l.IsShow));
         Ui.Find<ComboBox>(settings).Single().SelectedIndex = 0;
 
         Ui.Click(Ui.Find<Button>(settings).First(b => b.Content as string == "✕"));
-        Assert.True(await TestSetup.WaitFor(() => (ushort)p.Par.ThermostatT1 == t1 && !settings.IsVisible));
+        Assert.True(await TestSetup.WaitFor(() => (ushort)p.Par.ThermostatT1 == t1 + 5 && !settings.IsVisible));
     }
 
     static async Task CloseMessages(Page p)
@@ -188,19 +190,19 @@ public class HPTests
         var icon = Ui.Find<Image>(p.View).Single(i => Grid.GetColumn(i) == 5 && i.Width == 25 && i.Height == 25);
 
         Ui.Press(p.Main, icon);
-        Ui.Click(tip.FindControl<Button>("btn_ok"));
+        await Ui.Confirm(tip);
         Assert.True(await TestSetup.WaitFor(() => !(bool)p.Par.BleConn && info.FindControl<TextBlock>("lab_tip").Text == "设备已经断开"));
         await Task.Delay(2000);
 
+        Ui.Press(p.Main, info);
         Ui.Press(p.Main, icon);
-        Ui.Press(p.Main, icon);
-        Ui.Click(tip.FindControl<Button>("btn_ok"));
+        await Ui.Confirm(tip);
         Assert.True(await TestSetup.WaitFor(() => (bool)p.Par.BleConn && info.FindControl<TextBlock>("lab_tip").Text == "蓝牙连接正常"));
     }
 
     static FrameEntity Reply(byte fn, byte[] data) => new() { Flag = 0xFF, DevIndex = 1, Dev = 0xFFFF, FrameFunction = fn, DataLenght = (ushort)data.Length, Data = data };
 
-    [Theory]
+    [AvaloniaTheory]
     [InlineData(false)]
     [InlineData(true)]
     public async Task Real_time_reply_decodes_state_target_timer_fan_and_unit(bool hp20)
@@ -232,7 +234,7 @@ public class HPTests
         Assert.True(Convert.ToBoolean(par.FanState));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task HP15_reflow_profile_in_fahrenheit_adds_and_removes_the_offsets()
     {
         var cmd = new ManageCMD();

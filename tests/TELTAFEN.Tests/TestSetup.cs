@@ -78,16 +78,28 @@ public static class Ui
         return (main, vm, vm.Devices[0], page);
     }
 
-    /// <summary>A left click with the headless mouse at the middle of the control.</summary>
+    /// <summary>A left press on the control, as the mouse gives it when it is over that control.</summary>
     public static void Press(Avalonia.Controls.Window window, Avalonia.Controls.Control control)
     {
-        var at = control.TranslatePoint(new Avalonia.Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window).Value;
-        Avalonia.Headless.HeadlessWindowExtensions.MouseDown(window, at, Avalonia.Input.MouseButton.Left);
-        Avalonia.Headless.HeadlessWindowExtensions.MouseUp(window, at, Avalonia.Input.MouseButton.Left);
+        var at = new Avalonia.Point(control.Bounds.Width / 2, control.Bounds.Height / 2);
+        var properties = new Avalonia.Input.PointerPointProperties(Avalonia.Input.RawInputModifiers.LeftMouseButton, Avalonia.Input.PointerUpdateKind.LeftButtonPressed);
+        control.RaiseEvent(new Avalonia.Input.PointerPressedEventArgs(control, new Avalonia.Input.Pointer(0, Avalonia.Input.PointerType.Mouse, true),
+            window, control.TranslatePoint(at, window).Value, 0, properties, Avalonia.Input.KeyModifiers.None));
     }
 
-    public static void Click(Avalonia.Interactivity.Interactive control) =>
-        control.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Controls.Button.ClickEvent));
+    /// <summary>Answers a TipView question with its OK button once it shows.</summary>
+    public static async Task Confirm(TipView tip)
+    {
+        Xunit.Assert.True(await TestSetup.WaitFor(() => tip.IsVisible));
+        Click(Avalonia.Controls.ControlExtensions.FindControl<Avalonia.Controls.Button>(tip, "btn_ok"));
+    }
+
+    /// <summary>What a click on the button does: its Click event, then its command.</summary>
+    public static void Click(Avalonia.Controls.Button button)
+    {
+        button.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Controls.Button.ClickEvent));
+        if (button.Command?.CanExecute(button.CommandParameter) == true) button.Command.Execute(button.CommandParameter);
+    }
 
     public static void ClickMenu(Avalonia.Controls.MenuItem item) =>
         item.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Controls.MenuItem.ClickEvent));

@@ -34,7 +34,7 @@ public partial class ErrInfo : UserControl
 
     private async void Button_Click(object? sender, RoutedEventArgs e)
     {
-        parameters.SetSwitch = parameters.SetSwitch;
+        parameters.SetSwitch = Convert.ToByte(parameters.OutSwitch);
         parameters.SetClear = 1;
         parameters.SetLockScreen = parameters.LockFlag;
         if (await manageCMD.SetLockClear() == 0)

@@ -25,6 +25,7 @@ namespace DorleDor.BELMEZAProtocol
         private int time_delay = 10;
         private int heart_time_delay = 3000;
         private APPState state = APPState.APPState_OK;
+        private readonly object sendLock = new object();
         /// <summary>
         /// 发送帧协议
         /// </summary>
@@ -90,6 +91,9 @@ namespace DorleDor.BELMEZAProtocol
         {
 
 
+            byte[] cmdBuf;
+            lock (sendLock) // the heartbeats of several devices and the pages send at once
+            {
             sendEntity.Flag = 0xEF;
             sendEntity.DevIndex = devindex;
             sendEntity.Dev = 0xffff;
@@ -97,6 +101,8 @@ namespace DorleDor.BELMEZAProtocol
             sendEntity.DataLenght = Convert.ToUInt16(data.Length);
             sendEntity.Data = data;
             sendEntity.SetCheck();
+            cmdBuf = ConvertFrameEntityToBytes();
+            }
 
             var tcs = new TaskCompletionSource<FrameEntity>(TaskCreationOptions.RunContinuationsAsynchronously);
             var key = (devindex, cmd);
@@ -107,7 +113,7 @@ namespace DorleDor.BELMEZAProtocol
                 return (APPState.APPState_CMD_WaitRepeat, null);
             }
 
-            if (!await SendCMD())
+            if (!await SendCMD(cmdBuf))
             {
                 _pendingDict.TryRemove(key, out _);
                 return (APPState.APPState_SendCMD_Err, null);
@@ -164,11 +170,10 @@ namespace DorleDor.BELMEZAProtocol
         #endregion
 
         #region 基础代码 - 发送命令
-        private async Task<bool> SendCMD()
+        private async Task<bool> SendCMD(byte[] cmdBuf)
         {
             try
             {
-                byte[] cmdBuf = ConvertFrameEntityToBytes();
                 if (tcpClient != null)
                 {
                     await tcpClient.SendAsync(cmdBuf, _cts);
