@@ -143,8 +143,7 @@ public class EL15Tests
         Ui.Click(err.FindControl<Button>("btn_ok"));
 
         Assert.True(await TestSetup.WaitFor(() => !err.IsVisible && p.Par.AlarmInterface == 0));
-        await Task.Delay(500);
-        Assert.Equal(0, p.Par.OutSwitch);
+        Assert.False(await TestSetup.WaitFor(() => p.Par.OutSwitch != 0 || p.Par.AlarmInterface != 0, 1000));
         Ui.Press(p.Main, await Tile(p, nameof(MainViewModel_EL15.ParValStr1)));
         await SetValue(p, "10");
     }
