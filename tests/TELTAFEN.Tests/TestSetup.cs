@@ -15,6 +15,8 @@ public static class TestSetup
     {
         System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
         BleHub.Hub.Start();
+        // the program's HttpClients reach the update server stand-in through the standard proxy setting
+        Environment.SetEnvironmentVariable("http_proxy", $"http://127.0.0.1:{UpdateServer.Server.Start(0)}");
         return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
     }
 
