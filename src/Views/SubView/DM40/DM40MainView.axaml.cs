@@ -84,7 +84,7 @@ namespace TELTAFEN
             manageCMD.RecData += RecData;
             manageCMD.MainUnitFlagChange = OnUnitChange;
             manageCMD.DecLenChange = OnUnitChange;
-            manageCMD.GearChange = OnGearChange;
+            manageCMD.GearChange = OnUnitChange;
             manageCMD.DisHeart += OnDisHeart;
             manageCMD.ConHeart += OnConHeart;
             subview_tip.EnterAction += OnEnterAction;
@@ -207,11 +207,6 @@ namespace TELTAFEN
         {
             model?.SetUnit(parameters.GetUnit(parameters.MainValueUnit), parameters.MainValueUnit);
             model?.SetLayout((float)(1 / parameters.GetPow(parameters.MainValuePower)), parameters.GetStrFormat(parameters.MainValuePower));
-        }
-
-        void OnGearChange()
-        {
-            OnUnitChange();
         }
 
         async Task OnDisHeart()
