@@ -163,19 +163,19 @@ public class HotPlate(string name, string uuid, bool hp20) : Instrument(name, uu
     }
     double temp = 25, heatW, clock;
 
-    int Stage
+    /// <summary>Where the repeating reflow profile stands: its stage (PH, SK, RF, CL) and the seconds left in it.</summary>
+    (int stage, double left) ReflowPosition()
     {
-        get
+        double t = clock % (reflow[1] + reflow[3] + reflow[5] + reflow[7]);
+        for (int s = 0; s < 3; s++)
         {
-            double t = clock % (reflow[1] + reflow[3] + reflow[5] + reflow[7]);
-            for (int s = 0; s < 4; s++)
-            {
-                if (t < reflow[s * 2 + 1]) return s;
-                t -= reflow[s * 2 + 1];
-            }
-            return 3;
+            if (t < reflow[s * 2 + 1]) return (s, reflow[s * 2 + 1] - t);
+            t -= reflow[s * 2 + 1];
         }
+        return (3, reflow[7] - t);
     }
+
+    int Stage => ReflowPosition().stage;
 
     int Target => interfaceState == 1 ? reflow[Stage * 2] : thermostat[preset];
 
@@ -233,9 +233,7 @@ public class HotPlate(string name, string uuid, bool hp20) : Instrument(name, uu
         int seconds;
         if (interfaceState == 1)
         {
-            double t = clock % (reflow[1] + reflow[3] + reflow[5] + reflow[7]);
-            for (int s = 0; s < Stage; s++) t -= reflow[s * 2 + 1];
-            seconds = (int)(reflow[Stage * 2 + 1] - t);
+            seconds = (int)ReflowPosition().left;
         }
         else
         {
