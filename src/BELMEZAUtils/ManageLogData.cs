@@ -7,7 +7,7 @@ public class ManageLogData
 {
     public static byte DM40Pow;
 
-    private const string TimeFormat = "mm\\:ss\\:fff";
+    private const string TimeFormat = "hh\\:mm\\:ss\\:fff";
 
     private static string FormatTime(PointF point)
     {

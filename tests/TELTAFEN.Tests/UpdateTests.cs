@@ -14,6 +14,7 @@ public class UpdateTests
         var page = main.FindControl<UpdateView>("subview_update");
 
         Assert.True(await TestSetup.WaitFor(() => vm.LatestVersion == "1.2.0"));
+        Assert.Equal("V1.2.0 新增EL15电池内阻测量，优化波形显示", vm.LatestUpdateInfo);
         Assert.Equal(string.Join("\r\n",
             "V1.2.0 新增EL15电池内阻测量，优化波形显示",
             "V1.1.0 支持HP20加热台回流焊曲线设置",
@@ -36,8 +37,12 @@ public class UpdateTests
             Ui.Click(await Ui.WaitFind<Button>(page, b => b.Content as string == "下载最新软件"));
 
             var served = Path.Combine(AppContext.BaseDirectory, "files", "Prod", "XTOOL", "PC", "XTOOL_LINUX");
-            Assert.True(await TestSetup.WaitFor(() => File.Exists(target) && new FileInfo(target).Length == new FileInfo(served).Length));
-            Assert.Equal(File.ReadAllBytes(served), File.ReadAllBytes(target));
+            // the page holds the file open until the last byte is written
+            Assert.True(await TestSetup.WaitFor(() =>
+            {
+                try { return File.ReadAllBytes(target).SequenceEqual(File.ReadAllBytes(served)); }
+                catch (IOException) { return false; }
+            }));
             var tip = page.FindControl<TipInfo>("subview_tipinfo");
             Assert.True(await TestSetup.WaitFor(() => tip.IsVisible && tip.FindControl<TextBlock>("lab_tip").Text == "100%"));
         }

@@ -244,6 +244,7 @@ namespace TELTAFEN.ViewModels
             List<string> his = new List<string>();
             foreach (var num in nums)
             {
+                if (latest.Count == 0) latest.Add(num);
                 his.Add(num);
 
             }

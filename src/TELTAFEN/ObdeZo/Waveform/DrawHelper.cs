@@ -69,19 +69,21 @@ public class DrawHelper
             pos = Convert.ToInt32((model.YAxisStart - model.YScaleValueList[i]) * model.YPxValue + model.YPStart) + 4;
 
             string strFormat;
-            if (model._yIntervalValue >= 1)
+            float interval = model.ShowMultiplier == ShowMultiplier.Show_S ? model._yIntervalValue / 1000000
+                : model.ShowMultiplier == ShowMultiplier.Show_T ? model._yIntervalValue / 1000 : model._yIntervalValue;
+            if (interval >= 1)
             {
                 strFormat = "0";
             }
-            else if (model._yIntervalValue >= 0.1f)
+            else if (interval >= 0.1f)
             {
                 strFormat = "0.0";
             }
-            else if (model._yIntervalValue >= 0.01f)
+            else if (interval >= 0.01f)
             {
                 strFormat = "0.00";
             }
-            else if (model._yIntervalValue >= 0.001f)
+            else if (interval >= 0.001f)
             {
                 strFormat = "0.000";
             }

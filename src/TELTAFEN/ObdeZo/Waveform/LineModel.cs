@@ -299,7 +299,7 @@ public class LineModel
 
         var line = this;
 
-        if (xValue >= line.GetMaxX)
+        if (xValue >= line.GetMaxX || line.PointCount == 0)
         {
             return line.LastY;
         }

@@ -1214,7 +1214,7 @@ public class WaveformUIModel:IDisposable
         var upP = yPoint / (float)_yHeight;
         //更新轴参数
         _yAxisStart -= upP * _yIntervalValue;
-        _yAxisEnd += upP * _yIntervalValue;
+        _yAxisEnd += (1 - upP) * _yIntervalValue;
     }
 
     /// <summary>
@@ -1238,7 +1238,7 @@ public class WaveformUIModel:IDisposable
         var upP = yPoint / (float)_yHeight;
         //更新轴参数
         _yAxisStart += upP * _yIntervalValue;
-        _yAxisEnd -= upP * _yIntervalValue;
+        _yAxisEnd -= (1 - upP) * _yIntervalValue;
     }
 
     /// <summary>
@@ -1369,21 +1369,20 @@ public class WaveformUIModel:IDisposable
     }
     public async Task<bool> AutoSaveData(List<float> values)
     {
+        if (!IsAutoSave)
+        {
+            return false;
+        }
+        AddData(new List<float>(values));
+        if (saveFlag) return false;
+        saveFlag = true;
         try
         {
-            if (!IsAutoSave)
-            {
-                return false;
-            }
-            AddData(new List<float>(values));
-            if (saveFlag) return false;
-            saveFlag = true;
             if (!File.Exists(savefilepath))
             {
                 return false;
             }
             List<float>[] buffer = this.GetBufferData();
-            this.ClearBuffer(buffer.Length);
             if (buffer.Length == 0) return false;
             StringBuilder stringBuilder = new StringBuilder();
             for (int i = 0; i < buffer.Length; i++)
@@ -1400,10 +1399,10 @@ public class WaveformUIModel:IDisposable
                         stringBuilder.Append("\r\n");
                     }
                 }
-                buffer[i].Clear();
             }
-            Array.Clear(buffer);
             await File.AppendAllTextAsync(savefilepath, stringBuilder.ToString());
+            this.ClearBuffer(buffer.Length);
+            Array.Clear(buffer);
             return true;
         }
         catch (Exception)
