@@ -613,6 +613,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                     if (parameters.BleName == string.Empty && parameters.BleConn)
                     {
                         await GetBleName2();
+                        taskFlag = false;
                     }
 
                     else
@@ -632,14 +633,13 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         private async Task<bool> StopHeart()
         {
             heartFlag = true;
-            while (!taskFlag)
+            do
             {
                 await Task.Delay(10);
-
-                return true;
             }
+            while (taskFlag);
 
-            return false;
+            return true;
         }
 
         private void ContinueHeart()

@@ -84,6 +84,7 @@ public class ManageTCPClient
             }
             catch (Exception)
             {
+                ConnectionChanged?.Invoke(false);
                 break;
             }
         }

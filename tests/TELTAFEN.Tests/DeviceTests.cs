@@ -40,6 +40,10 @@ public class DeviceTests
         Assert.Empty(vm.DevModels);
         Assert.True(await TestSetup.WaitFor(() => vm.DevModels.Count == 4));
 
+        await Connect(scan, vm, "HP15"); // a connection attempt stops the search
+        Ui.Click(bar[0]);
+        Assert.True(await TestSetup.WaitFor(() => vm.DevModels.Count == 4));
+
         Ui.Click(bar[1]);
         Assert.True(await TestSetup.WaitFor(() => !scan.IsVisible));
     }
@@ -120,5 +124,53 @@ public class DeviceTests
 
         Assert.All(results.Where(r => r != APPConstUtils.APPState.APPState_CMD_WaitRepeat), r => Assert.Equal(APPConstUtils.APPState.APPState_OK, r));
         Assert.True(results.Count(r => r == APPConstUtils.APPState.APPState_OK) >= 3);
+    }
+
+    [AvaloniaTheory]
+    [InlineData("DM40C")]
+    [InlineData("HP15")]
+    [InlineData("HP20")]
+    [InlineData("EL15")]
+    public async Task A_device_page_that_is_replaced_stops_refreshing_and_drops_its_handlers(string name)
+    {
+        var (_, vm, dev, page) = await Ui.OpenPage<UserControl>(name);
+        var cmd = dev.ManageDevCMD;
+        var line = page.FindControl<ObdeZo.Waveform.BELMEZA_WaveForm>("belmeza_wave").model.LineModels[0];
+        Assert.True(await TestSetup.WaitFor(() => cmd.ConHeart != null && line.PointCount > 0));
+
+        vm.SelectedMenuIndex = 0;
+        vm.SelectedMenuIndex = 1; // the operation page builds its device pages anew
+        var again = Assert.Single(vm.DevicePages);
+        Assert.True(await TestSetup.WaitFor(() => again.IsLoaded && !page.IsLoaded && cmd.ConHeart?.GetInvocationList().Length == 1));
+        Assert.Single(cmd.DisHeart.GetInvocationList());
+
+        int refreshes = 0;
+        ((System.ComponentModel.INotifyPropertyChanged)page.DataContext).PropertyChanged += (_, _) => refreshes++;
+        await Task.Delay(300);
+        refreshes = 0;
+        int points = line.PointCount;
+        await Task.Delay(600);
+        Assert.Equal(0, refreshes);
+        Assert.Equal(points, line.PointCount);
+    }
+
+    [Theory]
+    [InlineData(typeof(ManageCMD_DM40))]
+    [InlineData(typeof(BELMEZAProtocol.HP15.ManageCMD_HP15))]
+    [InlineData(typeof(BELMEZAProtocol.HP20.ManageCMD_HP20))]
+    [InlineData(typeof(BELMEZAProtocol.EL15.ManageCMD_EL15))]
+    public async Task A_command_waits_until_the_heartbeat_request_in_flight_is_answered(Type type)
+    {
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance;
+        var dev = Activator.CreateInstance(type, new DorleDor.BELMEZAProtocol.ManageCMD());
+        var inFlight = type.GetField("taskFlag", flags);
+        inFlight.SetValue(dev, true); // the heartbeat loop has sent its request
+
+        var stop = (Task<bool>)type.GetMethod("StopHeart", flags).Invoke(dev, null);
+        await Task.Delay(100);
+        Assert.False(stop.IsCompleted);
+
+        inFlight.SetValue(dev, false); // its reply came
+        Assert.True(await stop);
     }
 }

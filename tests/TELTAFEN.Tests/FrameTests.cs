@@ -59,6 +59,19 @@ public class FrameTests
     }
 
     [Fact]
+    public async Task A_reply_whose_check_byte_does_not_match_is_dropped()
+    {
+        var corrupted = Reply(0, 0xA9, [1, 2]);
+        corrupted[^1] ^= 0x55;
+
+        var frames = await Parse(corrupted.Concat(Reply(1, 0xA9, [3])).ToArray());
+
+        var f = Assert.Single(frames);
+        Assert.Equal((byte)1, f.DevIndex);
+        Assert.Equal(new byte[] { 3 }, f.Data);
+    }
+
+    [Fact]
     public void Request_check_byte_makes_the_frame_sum_to_zero()
     {
         var e = new FrameEntity { Flag = 0xEF, DevIndex = 0xFF, Dev = 0xFFFF, FrameFunction = 0x03, DataLenght = 2, Data = [0x10, 0x20] };

@@ -41,4 +41,27 @@ public class MainViewTests
         }
         Assert.True(await TestSetup.WaitFor(() => vm.IsEnable && main.FindControl<TextBlock>("lab_hub_on").IsVisible));
     }
+
+    [AvaloniaFact]
+    public async Task Hub_state_goes_off_when_the_hub_resets_the_link()
+    {
+        var (main, vm) = await Ui.OpenMain();
+        BleHub.Hub.Stop();
+        var hub = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 8888);
+        try
+        {
+            hub.Start();
+            Assert.True(await TestSetup.WaitFor(() => vm.IsEnable));
+            using var link = await hub.AcceptTcpClientAsync();
+            hub.Stop();
+            link.Client.Close(0); // a reset, not an orderly close
+
+            Assert.True(await TestSetup.WaitFor(() => !vm.IsEnable && main.FindControl<TextBlock>("lab_hub_off").IsVisible));
+        }
+        finally
+        {
+            hub.Stop();
+            BleHub.Hub.Start();
+        }
+    }
 }

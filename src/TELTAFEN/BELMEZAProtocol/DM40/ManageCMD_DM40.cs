@@ -405,6 +405,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
                     if (parameters.BleName == string.Empty && parameters.bleConn == true)
                     {
                         await GetBleName2();
+                        taskFlag = false;
                     }
                     else
                     {
@@ -435,6 +436,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
                     if (parameters.BleName == string.Empty && parameters.bleConn == true)
                     {
                         await GetBleName2();
+                        taskFlag = false;
                     }
                     else
                     {
@@ -449,12 +451,12 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
         public async Task<bool> StopHeart()
         {
             heartFlag = true;
-            while (!taskFlag)
+            do
             {
                 await Task.Delay(10);
-                return true;
             }
-            return false;
+            while (taskFlag);
+            return true;
 
         }
 

@@ -367,6 +367,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
                     if (parameters.BleName == string.Empty && parameters.bleConn == true)
                     {
                         await GetBleName2();
+                        taskFlag = false;
                     }
                     else
                     {
@@ -381,12 +382,12 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
         private async Task<bool> StopHeart()
         {
             heartFlag = true;
-            while (!taskFlag)
+            do
             {
                 await Task.Delay(10);
-                return true;
             }
-            return false;
+            while (taskFlag);
+            return true;
 
         }
 

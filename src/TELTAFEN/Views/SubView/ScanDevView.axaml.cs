@@ -194,7 +194,7 @@ public partial class ScanDevView : Window
         viewModel.DevModels.Clear();
         await cmd.StartScan();
         subview_tip.Show("设备搜索中...");
-
+        if (_bgTask == null) bgTaskGetBle();
     }
     private void Button_Click_1(object sender, RoutedEventArgs e)
     {

@@ -73,6 +73,7 @@ namespace TELTAFEN
         {
             base.OnLoaded(e);
             InitWave();
+            _waveRefreshFlag = true;
             StartWaveRefreshThread();
             await manageCMD.GetThermostat();
             await manageCMD.GetReflow_HP20();
@@ -80,6 +81,15 @@ namespace TELTAFEN
             manageCMD.DisHeart += OnDisHeart;
             manageCMD.ConHeart += OnConHeart;
             subview_tip.EnterAction += OnEnterAction;
+        }
+        protected override void OnUnloaded(RoutedEventArgs e)
+        {
+            base.OnUnloaded(e);
+            _waveRefreshFlag = false;
+            manageCMD.RecData -= RecData;
+            manageCMD.DisHeart -= OnDisHeart;
+            manageCMD.ConHeart -= OnConHeart;
+            subview_tip.EnterAction -= OnEnterAction;
         }
 
       

@@ -273,6 +273,7 @@ namespace TELTAFEN
             base.OnLoaded(e);
             // 初始化波形图
             InitWave();
+            _waveRefreshFlag = true;
             StartWaveRefreshThread();
             // 原有的绑定代码
             if (manageCMD == null) return;
@@ -281,6 +282,16 @@ namespace TELTAFEN
             manageCMD.ConHeart += OnConHeart;
             subview_setblename.manageCMD = manageCMD;
             subview_setblename.parameters = parameters;
+        }
+
+        protected override void OnUnloaded(RoutedEventArgs e)
+        {
+            base.OnUnloaded(e);
+            _waveRefreshFlag = false;
+            if (manageCMD == null) return;
+            manageCMD.RecData -= RecData;
+            manageCMD.DisHeart -= OnDisHeart;
+            manageCMD.ConHeart -= OnConHeart;
         }
 
         private void BleName_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)

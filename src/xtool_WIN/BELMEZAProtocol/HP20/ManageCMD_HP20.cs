@@ -425,6 +425,7 @@ public class ManageCMD_HP20 : ManageDevCMD
             if (parameters.BleName == string.Empty && parameters.BleConn)
             {
                 await GetBleName2();
+                taskFlag = false;
             }
             else
             {
@@ -438,12 +439,12 @@ public class ManageCMD_HP20 : ManageDevCMD
     private async Task<bool> StopHeart()
     {
         heartFlag = true;
-        while (!taskFlag)
+        do
         {
             await Task.Delay(10);
-            return true;
         }
-        return false;
+        while (taskFlag);
+        return true;
     }
 
     private void ContinueHeart()

@@ -74,6 +74,7 @@ namespace TELTAFEN
         {
             base.OnLoaded(e);
             this.InitWave();
+            _waveRefreshFlag = true;
             this.StartWaveRefreshThread();
 
             _ = await manageCMD.GetThermostat();
@@ -81,6 +82,15 @@ namespace TELTAFEN
             manageCMD.DisHeart += OnDisHeart;
             manageCMD.ConHeart += OnConHeart;
             subview_tip.EnterAction += OnEnterAction;
+        }
+        protected override void OnUnloaded(Avalonia.Interactivity.RoutedEventArgs e)
+        {
+            base.OnUnloaded(e);
+            _waveRefreshFlag = false;
+            manageCMD.RecData -= RecData;
+            manageCMD.DisHeart -= OnDisHeart;
+            manageCMD.ConHeart -= OnConHeart;
+            subview_tip.EnterAction -= OnEnterAction;
         }
 
         private void OnDisBle(object sender, PointerPressedEventArgs e)

@@ -317,6 +317,11 @@ namespace DorleDor.BELMEZAProtocol
             }
             recEntity.SetCheck();
             offset++;
+            if (recEntity.Check != aBuf[offset - 1])
+            {
+                Reset();
+                return false;
+            }
             frameStatu = AnalyFrameStatu.Check;
 
             frameStatu = AnalyFrameStatu.Check;
