@@ -28,11 +28,11 @@ public class MainViewModel_DM40 : INotifyPropertyChanged
             switch (parameters.GearValue)
             {
                 case ParametersDM40.AppGear.GearVol:
-                    return parameters.VoltageRange[(int)parameters.GearRange];
+                    return parameters.VoltageRange[parameters.GearRange];
                 case ParametersDM40.AppGear.GearCurr:
-                    return parameters.CurrentRange[(int)parameters.GearRange];
+                    return parameters.CurrentRange[parameters.GearRange];
                 case ParametersDM40.AppGear.GearRes:
-                    return parameters.ResistanceRnage[(int)parameters.GearRange];
+                    return parameters.ResistanceRnage[parameters.GearRange];
                 case ParametersDM40.AppGear.GearFre:
                     return "AUTO";
                 case ParametersDM40.AppGear.GearCap:
@@ -138,9 +138,9 @@ public class MainViewModel_DM40 : INotifyPropertyChanged
                     }
                 }
                 if (parameters.GearMode == 1)
-                    return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{((int)parameters.GearValue):00}01{parameters.SecValueUnit1:00}.png");
+                    return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{parameters.GearValue:00}01{parameters.SecValueUnit1:00}.png");
                 else
-                    return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{((int)parameters.GearValue):00}{parameters.SecValueUnit1:00}.png");
+                    return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{parameters.GearValue:00}{parameters.SecValueUnit1:00}.png");
             }
         }
     }
@@ -233,7 +233,7 @@ public class MainViewModel_DM40 : INotifyPropertyChanged
                     }
 
                 }
-                return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{((int)parameters.GearValue):00}{parameters.SecValueUnit2:00}.png");
+                return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{parameters.GearValue:00}{parameters.SecValueUnit2:00}.png");
             }
         }
     }
@@ -332,9 +332,9 @@ public class MainViewModel_DM40 : INotifyPropertyChanged
             }
             if (parameters.GearValue == ParametersDM40.AppGear.GearTemp)
             {
-                return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{((int)parameters.GearValue):00}{parameters.GearMode:00}{parameters.MainValueUnit:00}.png");
+                return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{parameters.GearValue:00}{parameters.GearMode:00}{parameters.MainValueUnit:00}.png");
             }
-            return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{((int)parameters.GearValue):00}{parameters.MainValueUnit:00}.png");
+            return ResUtils.GetResImg($"avares://TELTAFEN/Assets/Img/DM40/dm40unit{parameters.GearValue:00}{parameters.MainValueUnit:00}.png");
         }
     }
     public ObservableCollection<QuickRecordDataItem> DataItems { get; } = new ObservableCollection<QuickRecordDataItem>()

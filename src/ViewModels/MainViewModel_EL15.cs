@@ -335,13 +335,13 @@ namespace TELTAFEN.ViewModels
 
                     switch (parameters.WorkMode)
                     {
-                        case (byte)0:
+                        case 0:
                             return "CC";
-                        case (byte)1:
+                        case 1:
                             return "CV";
-                        case (byte)2:
+                        case 2:
                             return "CR";
-                        case (byte)3:
+                        case 3:
                             return "CP";
                         default:
                             return "ERR";
@@ -351,9 +351,9 @@ namespace TELTAFEN.ViewModels
                 {
                     switch (parameters.WorkMode)
                     {
-                        case (byte)0:
+                        case 0:
                             return "CAP";
-                        case (byte)1:
+                        case 1:
                             return "DCR";
                         default:
                             return "ERR";
@@ -380,9 +380,9 @@ namespace TELTAFEN.ViewModels
             {
                 switch (parameters.OutSwitch)
                 {
-                    case (byte)0:
+                    case 0:
                         return "OFF";
-                    case (byte)1:
+                    case 1:
                         return "ON ";
                     default:
                         return "ERR";

@@ -133,7 +133,7 @@ namespace TELTAFEN.ViewModels
             get
             {
                 if (parameters == null) return "0.0V";
-                return (((float)parameters.InputVoltage) / 10.0f).ToString("0.0") + "V";
+                return (parameters.InputVoltage / 10.0f).ToString("0.0") + "V";
             }
         }
 
@@ -203,7 +203,7 @@ namespace TELTAFEN.ViewModels
                 {
                     if (parameters.PowerSupply > 0.0f)
                     {
-                        return ((double)parameters.HeatingPower) / ((double)parameters.PowerSupply);
+                        return (double)parameters.HeatingPower / parameters.PowerSupply;
                     }
                     return 0.0f;
                 }

@@ -2,6 +2,7 @@ using TELTAFEN.BELMEZAUtils;
 using DorleDor.BELMEZAProtocol;
 using DorleDor.BELMEZAUtils;
 using TELTAFEN.APPConstUtils;
+using TELTAFEN.BELMEZAProtocol.ProtocolConst;
 
 namespace TELTAFEN.BELMEZAProtocol.DM40
 {
@@ -101,7 +102,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
            {
                  parameters.Auto,
            };
-            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA3, data, 1000)).Item1;
+            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_Auto, data, 1000)).Item1;
             ContinueHeart();
             return state;
         }
@@ -116,7 +117,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
              {
                  parameters.SetHoldValue,
              };
-            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA4, data, 1000)).Item1;
+            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_HOLD, data, 1000)).Item1;
             ContinueHeart();
             return state;
         }
@@ -132,7 +133,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
             {
                  parameters.SetRelValue,
              };
-            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA5, data, 1000)).Item1;
+            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_REL, data, 1000)).Item1;
             ContinueHeart();
             return state;
         }
@@ -150,7 +151,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
                  parameters.SetGearRange,
                  parameters.SetGearMode
            };
-            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA6, data, 1000)).Item1;
+            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_Gear, data, 1000)).Item1;
             //模式的时候直接获取一次数据
             await GetRealTimeData();
             ContinueHeart();
@@ -168,7 +169,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
             try
             {
                 await StopHeart();
-                var (state, data) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA8, new byte[] { }, 2000);
+                var (state, data) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_BleName_Get, new byte[] { }, 2000);
 
                 if (state != APPState.APPState_OK || data == null)
                 {
@@ -203,7 +204,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
             try
             {
 
-                var (state, data) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA8, new byte[] { }, 2000);
+                var (state, data) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_BleName_Get, new byte[] { }, 2000);
 
                 if (state != APPState.APPState_OK || data == null)
                 {
@@ -233,7 +234,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
         {
             await StopHeart();
             var data = Utils.PackStr(parameters.BleName, 20);
-            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA7, data, 1000)).Item1;
+            var state = (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_BleName_Set, data, 1000)).Item1;
             ContinueHeart();
             return state;
         }
@@ -244,7 +245,7 @@ namespace TELTAFEN.BELMEZAProtocol.DM40
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 0xA9, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, DM40CMD.Function_Real_Get, new byte[] { }, 1000);
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
                     return APPState.APPState_ERROR;

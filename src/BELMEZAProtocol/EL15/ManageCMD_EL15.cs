@@ -2,6 +2,7 @@ using TELTAFEN.BELMEZAUtils;
 using DorleDor.BELMEZAProtocol;
 using DorleDor.BELMEZAUtils;
 using TELTAFEN.APPConstUtils;
+using TELTAFEN.BELMEZAProtocol.ProtocolConst;
 
 namespace TELTAFEN.BELMEZAProtocol.EL15
 {
@@ -71,7 +72,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
             try
             {
                 await StopHeart();
-                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA1, new byte[] { }, 2000);
+                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_BleName_Get, new byte[] { }, 2000);
 
                 if (state != APPState.APPState_OK)
                 {
@@ -104,7 +105,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
         {
             try
             {
-                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA1, new byte[] { }, 2000);
+                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_BleName_Get, new byte[] { }, 2000);
                 if (state != APPState.APPState_OK)
                 {
                     return state;
@@ -137,7 +138,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
             {
                 await StopHeart();
                 var data = Utils.PackStr(parameters.BleName, 20);
-                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA0, data, 2000);
+                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_BleName_Set, data, 2000);
                 return state;
             }
             catch (Exception ex)
@@ -156,7 +157,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
             {
                 await StopHeart();
                 var data = new byte[] { parameters.SetMeasurement,parameters.SetWorkMode};
-                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA5, data, 2000);
+                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_Mode_Set, data, 2000);
                 return state;
             }
             catch (Exception ex)
@@ -175,7 +176,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
             {
                 await StopHeart();
                var data = BitConverter.GetBytes(parameters.MeasurementPar);
-                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA6, data, 2000);
+                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_MeasurementPar_Set, data, 2000);
                 return state;
             }
             catch (Exception ex)
@@ -194,7 +195,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
             {
                 await StopHeart();
                 var data = BitConverter.GetBytes(parameters.BatteryDischargeCurrent);
-                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA7, data, 2000);
+                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_BatteryDischarge_Set, data, 2000);
                 return state;
             }
             catch (Exception ex)
@@ -212,7 +213,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
             try
             {
                 await StopHeart();
-                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xAA, new byte[] { }, 2000);
+                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_DischargeCurrent_Get, new byte[] { }, 2000);
                 if (state != APPState.APPState_OK)
                 {
                     return state;
@@ -245,7 +246,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
             {
                 await StopHeart();
                 var data = new byte[] { parameters.SetLockScreen, parameters.SetClear, parameters.SetSwitch };
-                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA9, data, 2000);
+                (APPState state, FrameEntity frameEntity) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_LockClear_Set, data, 2000);
                 return state;
             }
             catch (Exception ex)
@@ -265,7 +266,7 @@ namespace TELTAFEN.BELMEZAProtocol.EL15
 
             try
             {
-                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, 0xA8, new byte[] { }, 2000);
+                var (state, Responscmd) = await cmd.SendCMDWaitResultWithFrame(_devModel.DevConnIndex, EL15CMD.Function_Real_Get, new byte[] { }, 2000);
                 if (Responscmd == null || Responscmd.DevIndex != _devModel.DevConnIndex)
                 {
                     return APPState.APPState_ERROR;

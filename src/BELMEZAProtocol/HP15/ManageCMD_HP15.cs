@@ -44,7 +44,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 /* 暂停心跳 */
                 await StopHeart();
 
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Thermostat_Get, new byte[] { }, 2000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Thermostat_Get, new byte[] { }, 2000);
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
                     return APPState.APPState_ERROR;
@@ -80,7 +80,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Thermostat_Get, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Thermostat_Get, new byte[] { }, 1000);
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
                     return APPState.APPState_ERROR;
@@ -122,7 +122,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
 
                 Utils.ValueToArray(data, value, ref ptr);
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Thermostat_Set, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Thermostat_Set, data, 1000);
 
                 return res;
 
@@ -173,7 +173,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
 
                 data[0] = parameters.PresetIndex;
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Heat, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Heat, data, 1000);
 
                 return res;
             }
@@ -195,7 +195,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 /* 暂停心跳 */
                 await StopHeart();
 
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Reflow_Get, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Reflow_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -255,7 +255,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Reflow_Get, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Reflow_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -360,7 +360,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 }
                 Utils.ValueToArray(data, parameters.CoolingTime, ref ptr);
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Reflow_Set, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Reflow_Set, data, 1000);
 
 
                 return res;
@@ -383,7 +383,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
                 /* 暂停心跳 */
                 await StopHeart();
 
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_BleName_Get, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_BleName_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -422,7 +422,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_BleName_Get, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_BleName_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {
@@ -461,7 +461,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
 
                 byte[] data = Utils.PackStr(parameters.BleName, 20);
 
-                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_BleName_Set, data, 1000);
+                var (res, _) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_BleName_Set, data, 1000);
 
 
                 return res;
@@ -484,7 +484,7 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
         {
             try
             {
-                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, (int)HP15TCPCommand.Function_Real_Get, new byte[] { }, 1000);
+                var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP15TCPCommand.Function_Real_Get, new byte[] { }, 1000);
 
                 if (frame == null || frame.DevIndex != devModel.DevConnIndex)
                 {

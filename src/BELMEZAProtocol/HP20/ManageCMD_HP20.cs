@@ -2,6 +2,7 @@ using TELTAFEN.APPConstUtils;
 using DorleDor;
 using DorleDor.BELMEZAProtocol;
 using DorleDor.BELMEZAProtocol.HP20;
+using DorleDor.BELMEZAProtocol.ProtocolConst;
 using DorleDor.BELMEZAUtils;
 using System;
 using System.Collections.Generic;
@@ -45,19 +46,17 @@ public class ManageCMD_HP20 : ManageDevCMD
         try
         {
             await StopHeart();
-            (APPState res, FrameEntity frame) tuple = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 164, new byte[0], 1000);
-            APPState item = tuple.res;
-            FrameEntity item2 = tuple.frame;
-            if (item2 == null || item2.DevIndex != devModel.DevConnIndex)
+            var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_Thermostat_Get, new byte[0], 1000);
+            if (frame == null || frame.DevIndex != devModel.DevConnIndex)
             {
                 return APPState.APPState_ERROR;
             }
-            await ExecutionRes(item);
-            if (item != APPState.APPState_OK)
+            await ExecutionRes(res);
+            if (res != APPState.APPState_OK)
             {
-                return item;
+                return res;
             }
-            byte[] data = item2.Data;
+            byte[] data = frame.Data;
             parameters.ThermostatT1 = BitConverter.ToUInt16(data, 0);
             parameters.ThermostatT2 = BitConverter.ToUInt16(data, 2);
             parameters.ThermostatT3 = BitConverter.ToUInt16(data, 4);
@@ -78,19 +77,17 @@ public class ManageCMD_HP20 : ManageDevCMD
     {
         try
         {
-            (APPState res, FrameEntity frame) tuple = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 164, new byte[0], 1000);
-            APPState item = tuple.res;
-            FrameEntity item2 = tuple.frame;
-            if (item2 == null || item2.DevIndex != devModel.DevConnIndex)
+            var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_Thermostat_Get, new byte[0], 1000);
+            if (frame == null || frame.DevIndex != devModel.DevConnIndex)
             {
                 return APPState.APPState_ERROR;
             }
-            await ExecutionRes(item);
-            if (item != APPState.APPState_OK)
+            await ExecutionRes(res);
+            if (res != APPState.APPState_OK)
             {
-                return item;
+                return res;
             }
-            byte[] data = item2.Data;
+            byte[] data = frame.Data;
             parameters.ThermostatT1 = BitConverter.ToUInt16(data, 0);
             parameters.ThermostatT2 = BitConverter.ToUInt16(data, 2);
             parameters.ThermostatT3 = BitConverter.ToUInt16(data, 4);
@@ -108,11 +105,11 @@ public class ManageCMD_HP20 : ManageDevCMD
         try
         {
             await StopHeart();
-            byte[] array = new byte[3];
+            byte[] data = new byte[3];
             int pIndex = 0;
-            array[pIndex++] = index;
-            Utils.ValueToArray(array, value, ref pIndex);
-            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 163, array, 1000)).Item1;
+            data[pIndex++] = index;
+            Utils.ValueToArray(data, value, ref pIndex);
+            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_Thermostat_Set, data, 1000)).Item1;
         }
         catch (Exception)
         {
@@ -154,9 +151,9 @@ public class ManageCMD_HP20 : ManageDevCMD
         try
         {
             await StopHeart();
-            byte[] array = new byte[1];
-            array[0] = parameters.PresetIndex;
-            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 165, array, 1000)).Item1;
+            byte[] data = new byte[1];
+            data[0] = parameters.PresetIndex;
+            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_Heat, data, 1000)).Item1;
         }
         catch (Exception)
         {
@@ -173,19 +170,17 @@ public class ManageCMD_HP20 : ManageDevCMD
         try
         {
             await StopHeart();
-            (APPState res, FrameEntity frame) tuple = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 167, new byte[0], 1000);
-            APPState item = tuple.res;
-            FrameEntity item2 = tuple.frame;
-            if (item2 == null || item2.DevIndex != devModel.DevConnIndex)
+            var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_Reflow_Get, new byte[0], 1000);
+            if (frame == null || frame.DevIndex != devModel.DevConnIndex)
             {
                 return APPState.APPState_ERROR;
             }
-            await ExecutionRes(item);
-            if (item != APPState.APPState_OK)
+            await ExecutionRes(res);
+            if (res != APPState.APPState_OK)
             {
-                return item;
+                return res;
             }
-            byte[] data = item2.Data;
+            byte[] data = frame.Data;
             parameters.HeatingTemperature = BitConverter.ToUInt16(data, 0);
             parameters.HeatingTime = BitConverter.ToUInt16(data, 2);
             parameters.HousingTemperature = BitConverter.ToUInt16(data, 4);
@@ -211,17 +206,17 @@ public class ManageCMD_HP20 : ManageDevCMD
         try
         {
             await StopHeart();
-            byte[] array = new byte[16];
+            byte[] data = new byte[16];
             int pIndex = 0;
-            Utils.ValueToArray(array, parameters.HeatingTemperature, ref pIndex);
-            Utils.ValueToArray(array, parameters.HeatingTime, ref pIndex);
-            Utils.ValueToArray(array, parameters.HousingTemperature, ref pIndex);
-            Utils.ValueToArray(array, parameters.HousingTime, ref pIndex);
-            Utils.ValueToArray(array, parameters.WeldingTemperature, ref pIndex);
-            Utils.ValueToArray(array, parameters.WeldingTime, ref pIndex);
-            Utils.ValueToArray(array, parameters.CoolingTemperature, ref pIndex);
-            Utils.ValueToArray(array, parameters.CoolingTime, ref pIndex);
-            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 166, array, 1000)).Item1;
+            Utils.ValueToArray(data, parameters.HeatingTemperature, ref pIndex);
+            Utils.ValueToArray(data, parameters.HeatingTime, ref pIndex);
+            Utils.ValueToArray(data, parameters.HousingTemperature, ref pIndex);
+            Utils.ValueToArray(data, parameters.HousingTime, ref pIndex);
+            Utils.ValueToArray(data, parameters.WeldingTemperature, ref pIndex);
+            Utils.ValueToArray(data, parameters.WeldingTime, ref pIndex);
+            Utils.ValueToArray(data, parameters.CoolingTemperature, ref pIndex);
+            Utils.ValueToArray(data, parameters.CoolingTime, ref pIndex);
+            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_Reflow_Set, data, 1000)).Item1;
         }
         catch (Exception)
         {
@@ -238,23 +233,21 @@ public class ManageCMD_HP20 : ManageDevCMD
         try
         {
             await StopHeart();
-            (APPState res, FrameEntity frame) tuple = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 169, new byte[0], 1000);
-            APPState item = tuple.res;
-            FrameEntity item2 = tuple.frame;
-            if (item2 == null || item2.DevIndex != devModel.DevConnIndex)
+            var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_BleName_Get, new byte[0], 1000);
+            if (frame == null || frame.DevIndex != devModel.DevConnIndex)
             {
                 return APPState.APPState_ERROR;
             }
-            await ExecutionRes(item);
-            if (item != APPState.APPState_OK)
+            await ExecutionRes(res);
+            if (res != APPState.APPState_OK)
             {
-                return item;
+                return res;
             }
-            if (item2.Data == null || item2.Data.Length == 0)
+            if (frame.Data == null || frame.Data.Length == 0)
             {
                 return APPState.APPState_ERROR;
             }
-            parameters.BleName = Utils.ByteArrayToString(item2.Data, null);
+            parameters.BleName = Utils.ByteArrayToString(frame.Data);
             return APPState.APPState_OK;
         }
         catch (Exception)
@@ -271,23 +264,21 @@ public class ManageCMD_HP20 : ManageDevCMD
     {
         try
         {
-            (APPState res, FrameEntity frame) tuple = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 169, new byte[0], 1000);
-            APPState item = tuple.res;
-            FrameEntity item2 = tuple.frame;
-            if (item2 == null || item2.DevIndex != devModel.DevConnIndex)
+            var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_BleName_Get, new byte[0], 1000);
+            if (frame == null || frame.DevIndex != devModel.DevConnIndex)
             {
                 return APPState.APPState_ERROR;
             }
-            await ExecutionRes(item);
-            if (item != APPState.APPState_OK)
+            await ExecutionRes(res);
+            if (res != APPState.APPState_OK)
             {
-                return item;
+                return res;
             }
-            if (item2.Data == null || item2.Data.Length == 0)
+            if (frame.Data == null || frame.Data.Length == 0)
             {
                 return APPState.APPState_ERROR;
             }
-            parameters.BleName = Utils.ByteArrayToString(item2.Data, null);
+            parameters.BleName = Utils.ByteArrayToString(frame.Data);
             return APPState.APPState_OK;
         }
         catch (Exception)
@@ -301,8 +292,8 @@ public class ManageCMD_HP20 : ManageDevCMD
         try
         {
             await StopHeart();
-            byte[] array = Utils.PackStr(parameters.BleName, 20, null);
-            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 168, array, 1000)).Item1;
+            byte[] data = Utils.PackStr(parameters.BleName, 20);
+            return (await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_BleName_Set, data, 1000)).Item1;
         }
         catch (Exception)
         {
@@ -318,20 +309,18 @@ public class ManageCMD_HP20 : ManageDevCMD
     {
         try
         {
-            (APPState res, FrameEntity frame) tuple = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, 170, new byte[0], 1000);
-            APPState item = tuple.res;
-            FrameEntity item2 = tuple.frame;
-            if (item2 == null || item2.DevIndex != devModel.DevConnIndex)
+            var (res, frame) = await cmd.SendCMDWaitResultWithFrame(devModel.DevConnIndex, HP20TCPCommand.Function_Real_Get, new byte[0], 1000);
+            if (frame == null || frame.DevIndex != devModel.DevConnIndex)
             {
-                await ExecutionRes(item);
+                await ExecutionRes(res);
                 return APPState.APPState_ERROR;
             }
-            await ExecutionRes(item);
-            if (item != APPState.APPState_OK)
+            await ExecutionRes(res);
+            if (res != APPState.APPState_OK)
             {
-                return item;
+                return res;
             }
-            byte[] data = item2.Data;
+            byte[] data = frame.Data;
             parameters.PlatformTemperature = (ushort)(data[0] | (data[1] << 8));
             parameters.PowerSupply = data[2];
             parameters.InputVoltage = (short)(data[3] | (data[4] << 8));

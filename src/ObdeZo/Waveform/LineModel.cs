@@ -84,7 +84,7 @@ public class LineModel
         if ( y < minVal ) { minVal = y; minstr = (minVal * RMultiplier).ToString(StrFormat) + unit; }
 
         total = Convert.ToDecimal(avgVal * (PointCount) + y);
-        avgVal = (float)Convert.ToSingle(total / (decimal)(PointCount + 1));
+        avgVal = Convert.ToSingle(total / (PointCount + 1));
         
         lock (loc)
         {

@@ -1,5 +1,6 @@
 using TELTAFEN.APPConstUtils;
 using TELTAFEN.ViewModels;
+using TELTAFEN.BELMEZAProtocol.ProtocolConst;
 using DorleDor.BELMEZAProtocol;
 using System.Text;
 
@@ -11,24 +12,24 @@ public class ManageCMDBLEDev(ManageCMD cmd, MainViewModel viewModel)
 
     public async Task<APPState> Pin()
     {
-        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x00, [], 1000);
+        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.Pin, [], 1000);
         return ret;
     }
 
     public async Task<APPState> StartScan()
     {
-        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x01, [], 2000);
+        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.StartScan, [], 2000);
         return ret;
     }
 
     public async Task<APPState> StopScan()
     {
-        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x02, [], 2000);
+        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.StopScan, [], 2000);
         return ret;
     }
     public async Task<APPState> GetConnDev()
     {
-        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x06, [], 2000);
+        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.GetConnBle, [], 2000);
         return ret;
     }
     private FrameEntity? RecEntity => cmd.GetLastReceivedFrame(0xFF);
@@ -39,7 +40,7 @@ public class ManageCMDBLEDev(ManageCMD cmd, MainViewModel viewModel)
         var payload = new byte[1 + uuidBytes.Length];
         payload[0] = index; 
         Array.Copy(uuidBytes, 0, payload, 1, uuidBytes.Length);
-        var (ret, re) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x03, payload, 30000);
+        var (ret, re) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.ConnBle, payload, 30000);
         if (ret == APPState.APPState_OK)
         {
             DevModel concatDev = new DevModel()
@@ -64,7 +65,7 @@ public class ManageCMDBLEDev(ManageCMD cmd, MainViewModel viewModel)
         var payload = new byte[1 + uuidBytes.Length];
         payload[0] = index; 
         Array.Copy(uuidBytes, 0, payload, 1, uuidBytes.Length);
-        var (ret, re) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x03, payload, 30000);
+        var (ret, re) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.ConnBle, payload, 30000);
         return ret;
     }
 
@@ -74,13 +75,13 @@ public class ManageCMDBLEDev(ManageCMD cmd, MainViewModel viewModel)
         var payload = new byte[1 + uuidBytes.Length];
         payload[0] = index; 
         Array.Copy(uuidBytes, 0, payload, 1, uuidBytes.Length);
-        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x04, payload, 2000);
+        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.DisBle, payload, 2000);
         return ret;
     }
 
     public async Task<APPState> GetAllBle()
     {
-        var (ret, recData) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x05, [], 1000);
+        var (ret, recData) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.GetAllBle, [], 1000);
         if (ret != APPState.APPState_OK)
         {
             return ret;
@@ -98,7 +99,7 @@ public class ManageCMDBLEDev(ManageCMD cmd, MainViewModel viewModel)
 
     public async Task<APPState> GetConnBle()
     {
-        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, 0x06, [], 1000);
+        var (ret, _) = await cmd.SendCMDWaitResultWithFrame(0xFF, BleCMD.GetConnBle, [], 1000);
         return ret;
     }
 

@@ -7,6 +7,7 @@ using Avalonia.VisualTree;
 using TELTAFEN.ViewModels;
 using TELTAFEN.BELMEZAProtocol.BleManage;
 using TELTAFEN.BELMEZAProtocol;
+using TELTAFEN.APPConstUtils;
 
 
 namespace TELTAFEN;
@@ -59,7 +60,7 @@ public partial class DeviceView : UserControl
                 }
                 subview_tip.Show("连接设备中...");
                 var res = await cmd.ResConnBle(dev.DevConnIndex, dev.Name, dev.Uuid);
-                if ((int)res == 0)
+                if (res == APPState.APPState_OK)
                 {
                     subview_tip.IsVisible = false;
                 }
