@@ -13,7 +13,7 @@ using Xunit;
 
 namespace TELTAFEN.Tests;
 
-/// <summary>The HP15 and HP20 pages are near copies: each job runs on both.</summary>
+/// <summary>The HP15 and HP20 pages are near copies: each test runs on both.</summary>
 public class HPTests
 {
     record Page(MainView Main, UserControl View, dynamic Vm, dynamic Par, DevModel Dev, BleHub.HotPlate Plate);

@@ -21,17 +21,17 @@ public partial class HP15SetView : UserControl
     public HP15SetView()
     {
         InitializeComponent();
-        if (viewmode == null)
+        if (viewModel == null)
         {
-            viewmode = new MainViewModel_HP15();
+            viewModel = new MainViewModel_HP15();
         }
 
-        this.DataContext = viewmode;
+        this.DataContext = viewModel;
     }
 
     public ManageCMD_HP15 manageCMD { get; set; }
     public ParametersHP15 parameters { get; set; }
-    public MainViewModel_HP15 viewmode { get; set; }
+    public MainViewModel_HP15 viewModel { get; set; }
     public ObdeZo.Waveform.WaveformUIModel model { get; set; }
 
     protected override void OnLoaded(RoutedEventArgs e)
@@ -42,7 +42,7 @@ public partial class HP15SetView : UserControl
     public async void Show()
     {
         this.IsVisible = true;
-        this.DataContext = viewmode;
+        this.DataContext = viewModel;
         await Task.Delay(300);
         await manageCMD.GetReflow_HP15();
         this.InvalidateVisual();
@@ -148,8 +148,8 @@ public partial class HP15SetView : UserControl
             return;
         }
 
-        model.SetLineShow(0, viewmode.ChartSel == 0 || viewmode.ChartSel == 1);
-        model.SetLineShow(1, viewmode.ChartSel == 0 || viewmode.ChartSel == 2);
+        model.SetLineShow(0, viewModel.ChartSel == 0 || viewModel.ChartSel == 1);
+        model.SetLineShow(1, viewModel.ChartSel == 0 || viewModel.ChartSel == 2);
     }
 
     private async void HeatingTemperature_ValueChanged(object sender, AvaloniaPropertyChangedEventArgs e)

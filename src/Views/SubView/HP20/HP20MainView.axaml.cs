@@ -150,7 +150,7 @@ namespace TELTAFEN
                         }
                         case 1:
                             {
-                                subview_setview.viewmode = viewModel;
+                                subview_setview.viewModel = viewModel;
                                 subview_setview.manageCMD = manageCMD;
                                 subview_setview.parameters = parameters;
                                 subview_setview.model = model;

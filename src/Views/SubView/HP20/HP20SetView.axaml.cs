@@ -17,7 +17,7 @@ namespace TELTAFEN
         public ManageCMD_HP20 manageCMD { get; set; }
 
         public DorleDor.BELMEZAProtocol.HP20.ParametersHP20 parameters { get; set; }
-        public MainViewModel_HP20 viewmode { get; set; }
+        public MainViewModel_HP20 viewModel { get; set; }
         public WaveformUIModel model { get; set; }
 
         private APPState state;
@@ -27,11 +27,11 @@ namespace TELTAFEN
         {
             InitializeComponent();
 
-            if (viewmode == null)
+            if (viewModel == null)
             {
-                viewmode = new MainViewModel_HP20();
+                viewModel = new MainViewModel_HP20();
             }
-            this.DataContext = viewmode;
+            this.DataContext = viewModel;
         }
 
         protected override void OnLoaded(RoutedEventArgs e)
@@ -47,7 +47,7 @@ namespace TELTAFEN
 
             await manageCMD.GetReflow_HP20();
 
-            DataContext = viewmode;
+            DataContext = viewModel;
             InvalidateVisual();
             isInit = false;
 
@@ -156,8 +156,8 @@ namespace TELTAFEN
                 return;
             }
 
-            model.SetLineShow(0, viewmode.ChartSel is 0 or 1);
-            model.SetLineShow(1, viewmode.ChartSel is 0 or 2);
+            model.SetLineShow(0, viewModel.ChartSel is 0 or 1);
+            model.SetLineShow(1, viewModel.ChartSel is 0 or 2);
         }
 
 
