@@ -48,11 +48,13 @@ public class ManageTCPClient
                 _client = new TcpClient();
                 await _client.ConnectAsync(_ip, _port);
                 _stream = _client.GetStream();
+                IsConnected = true;
                 ConnectionChanged?.Invoke(true);
                 await ReceiveLoop(token);
             }
             catch (Exception)
             {
+                _client?.Close();
                 await Task.Delay(3000, token);
             }
         }
@@ -89,6 +91,7 @@ public class ManageTCPClient
             }
         }
 
+        IsConnected = false;
         _stream?.Close();
         _client?.Close();
     }

@@ -304,10 +304,6 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
             {
                 return APPState.APPState_ERROR;
             }
-            finally
-            {
-                ContinueHeart();
-            }
 
         }
 

@@ -144,6 +144,16 @@ namespace TELTAFEN.BELMEZAProtocol.HP15
             OnPropertyChanged(nameof(IsRun));
             OnPropertyChanged(nameof(IsPress));
             OnPropertyChanged(nameof(TempUnit));
+            OnPropertyChanged(nameof(MinT));
+            OnPropertyChanged(nameof(MaxT));
+            OnPropertyChanged(nameof(MinHeatingTemperature));
+            OnPropertyChanged(nameof(MaxHeatingTemperature));
+            OnPropertyChanged(nameof(MinHousingTemperature));
+            OnPropertyChanged(nameof(MaxHousingTemperature));
+            OnPropertyChanged(nameof(MinWeldingTemperature));
+            OnPropertyChanged(nameof(MaxWeldingTemperature));
+            OnPropertyChanged(nameof(MinCoolingTemperature));
+            OnPropertyChanged(nameof(MaxCoolingTemperature));
             OnPropertyChanged(nameof(FanState));
             OnPropertyChanged(nameof(PlatformState));
             OnPropertyChanged(nameof(HeatTimeMin));

@@ -105,7 +105,7 @@ namespace DorleDor.BELMEZAProtocol
                 }
                 catch (Exception e)
                 {
-
+                    Reset();
                 }
             }
         }

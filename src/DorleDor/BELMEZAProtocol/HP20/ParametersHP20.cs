@@ -130,6 +130,16 @@ namespace DorleDor.BELMEZAProtocol.HP20
             OnPropertyChanged(nameof(IsRun));
             OnPropertyChanged(nameof(IsPress));
             OnPropertyChanged(nameof(TempUnit));
+            OnPropertyChanged(nameof(MinT));
+            OnPropertyChanged(nameof(MaxT));
+            OnPropertyChanged(nameof(MinHeatingTemperature));
+            OnPropertyChanged(nameof(MaxHeatingTemperature));
+            OnPropertyChanged(nameof(MinHousingTemperature));
+            OnPropertyChanged(nameof(MaxHousingTemperature));
+            OnPropertyChanged(nameof(MinWeldingTemperature));
+            OnPropertyChanged(nameof(MaxWeldingTemperature));
+            OnPropertyChanged(nameof(MinCoolingTemperature));
+            OnPropertyChanged(nameof(MaxCoolingTemperature));
             OnPropertyChanged(nameof(FanState));
             OnPropertyChanged(nameof(PlatformState));
             OnPropertyChanged(nameof(HeatTimeMin));
