@@ -6,7 +6,7 @@ public class DecimalHelper
 {
     public static int GetLastDecimalDigit(float value)
     {
-        string text = value.ToString(CultureInfo.InvariantCulture);
+        string text = value.ToString("0.############################", CultureInfo.InvariantCulture);
         int dotIndex = text.IndexOf('.');
         if (dotIndex == -1 || dotIndex == text.Length - 1)
         {

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Globalization;
 using TELTAFEN.ObdeZo.Waveform;
 
 namespace TELTAFEN.BELMEZAUtils;
@@ -39,7 +40,7 @@ public class ManageLogData
                 for (int i = 0; i < lines[0].PointCount; i++)
                 {
                     PointF point = lines[0].LinePoints[i];
-                    await writer.WriteLineAsync($"{FormatTime(point)},{point.Y * lines[0].RMultiplier}");
+                    await writer.WriteLineAsync($"{FormatTime(point)},{(point.Y * lines[0].RMultiplier).ToString(CultureInfo.InvariantCulture)}");
                 }
 
                 return true;
@@ -67,7 +68,7 @@ public class ManageLogData
                 float time = TimeSpan.TryParseExact(fields[0], TimeFormat, null, out var span)
                     ? (float)span.TotalMilliseconds
                     : 0f;
-                float value = float.Parse(fields[1]);
+                float value = float.Parse(fields[1], CultureInfo.InvariantCulture);
                 line.AddPointF(time, value);
             }
 
@@ -136,7 +137,7 @@ public class ManageLogData
                 for (int i = 0; i < lines[0].PointCount; i++)
                 {
                     string time = FormatTime(lines[0].LinePoints[i]);
-                    await writer.WriteLineAsync(time + "," + string.Join(",", lines.Select(line => line.LinePoints[i].Y * line.RMultiplier)));
+                    await writer.WriteLineAsync(time + "," + string.Join(",", lines.Select(line => (line.LinePoints[i].Y * line.RMultiplier).ToString(CultureInfo.InvariantCulture))));
                 }
 
                 return true;

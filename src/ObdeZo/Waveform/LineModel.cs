@@ -79,6 +79,8 @@ public class LineModel
 
     public void AddPointF(float x, float y)
     {
+        lock (loc)
+        {
         y *= SMultiplier;
         if ( y > maxVal ) { maxVal = y; maxstr = (maxVal * RMultiplier).ToString(StrFormat) + unit; }
         if ( y < minVal ) { minVal = y; minstr = (minVal * RMultiplier).ToString(StrFormat) + unit; }
@@ -86,8 +88,6 @@ public class LineModel
         total = Convert.ToDecimal(avgVal * (PointCount) + y);
         avgVal = Convert.ToSingle(total / (PointCount + 1));
         
-        lock (loc)
-        {
             _linePoints.Add(new PointF(x, y));
         }
         return;
@@ -366,6 +366,8 @@ public class LineModel
 
     public void Clear()
     {
+        lock (loc)
+        {
         LinePoints.Clear();
         minVal = float.MaxValue;
         maxVal = float.MinValue;
@@ -373,6 +375,6 @@ public class LineModel
         total = 0;
         minstr = string.Empty;
         maxstr = string.Empty;
-
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -1172,6 +1173,7 @@ public class WaveformUIModel:IDisposable
         var befX = xPoint / XPxValue + XAxisStart;
         if (lineModels[0].GetMaxX <= XAxisEnd) xPoint = 0;
         if (befX > lineModels[0].GetMaxX) return; //鼠标左边是数据区域，才缩小
+        befX = xPoint / XPxValue + XAxisStart;
         if (lineModels[0].GetMaxX < XAxisEnd / 2) return; //数据太少且坐标较大时 不缩小
         if ((_xAxisEnd - _xAxisStart) / _xIntervalValue >= xAxisScaleNum_Max)
         {
@@ -1380,6 +1382,7 @@ public class WaveformUIModel:IDisposable
         {
             if (!File.Exists(savefilepath))
             {
+                this.ClearBuffer(this.GetBufferData().Length);
                 return false;
             }
             List<float>[] buffer = this.GetBufferData();
@@ -1389,7 +1392,7 @@ public class WaveformUIModel:IDisposable
             {
                 for (int j = 0; j < buffer[i].Count; j++)
                 {
-                    stringBuilder.Append(buffer[i][j]);
+                    stringBuilder.Append(buffer[i][j].ToString(CultureInfo.InvariantCulture));
                     if (j != buffer[i].Count - 1)
                     {
                         stringBuilder.Append(",");
