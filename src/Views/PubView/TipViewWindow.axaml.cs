@@ -95,7 +95,6 @@ public partial class TipViewWindow : Window
             this.lab_title.IsVisible = true;
             this.btn_ok.IsVisible = true;
             this.btn_cacle.IsVisible = false;
-            this.lab_title.IsVisible = false;
             this.IsVisible = true;
         });
     }

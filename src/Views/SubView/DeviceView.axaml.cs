@@ -73,6 +73,7 @@ public partial class DeviceView : UserControl
         }
         catch (Exception)
         {
+            subview_tip.ShowErr("连接设备失败,请重试");
         }
         finally
         {

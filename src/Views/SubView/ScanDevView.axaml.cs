@@ -77,7 +77,7 @@ public partial class ScanDevView : Window
             {
                 while (!token.IsCancellationRequested)
                 {
-                    await cmd.GetAllBle();// 查询设备队列
+                    try { await cmd.GetAllBle(); } catch (Exception) { }// 查询设备队列
                     Dispatcher.UIThread.Post(() =>
                     {
                         // 已搜索到设备时隐藏提示

@@ -58,11 +58,11 @@ public partial class TestWindows : Window
         process.Start();
 
         // 异步读取输出
-        string output = await process.StandardOutput.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEndAsync();
         string error = await process.StandardError.ReadToEndAsync();
 
         process.WaitForExit();
-        return output + error;
+        return await output + error;
     }
 
 }

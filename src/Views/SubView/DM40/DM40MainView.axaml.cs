@@ -78,7 +78,7 @@ namespace TELTAFEN
         protected override void OnLoaded(Avalonia.Interactivity.RoutedEventArgs e)
         {
             base.OnLoaded(e);
-            this.InitWave();
+            if (model == null) this.InitWave();
             _waveRefreshFlag = true;
             this.StartWaveRefreshThread();
 

@@ -34,8 +34,10 @@ namespace TELTAFEN
                 parameters.BleName = string.Empty;
                 this.IsVisible = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                parameters.BleName = string.Empty;
+                await BELMEZAUtils.MessageBox.Show(this, Strings.Strings.Tip_SetFail + ex.Message);
             }
             finally
             {

@@ -272,7 +272,7 @@ namespace TELTAFEN
         {
             base.OnLoaded(e);
             // 初始化波形图
-            InitWave();
+            if (model == null) InitWave();
             _waveRefreshFlag = true;
             StartWaveRefreshThread();
             // 原有的绑定代码

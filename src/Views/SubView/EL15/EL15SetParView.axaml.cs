@@ -48,7 +48,7 @@ public partial class EL15SetParView : UserControl
         }
         catch (Exception ex)
         {
-
+            await BELMEZAUtils.MessageBox.Show(this, Strings.Strings.Tip_SetFail + ex.Message);
         }
         finally
         {

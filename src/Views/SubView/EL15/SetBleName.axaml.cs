@@ -33,7 +33,11 @@ public partial class SetBleName : UserControl
             parameters.BleName = string.Empty;
             IsVisible = false;
         }
-        catch (Exception ex) { return; }
+        catch (Exception ex)
+        {
+            parameters.BleName = string.Empty;
+            await BELMEZAUtils.MessageBox.Show(this, Strings.Strings.Tip_SetFail + ex.Message);
+        }
         finally
         {
             IsEnabled = true;

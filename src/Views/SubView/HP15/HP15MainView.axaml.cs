@@ -73,7 +73,7 @@ namespace TELTAFEN
         protected override async void OnLoaded(Avalonia.Interactivity.RoutedEventArgs e)
         {
             base.OnLoaded(e);
-            this.InitWave();
+            if (model == null) this.InitWave();
             _waveRefreshFlag = true;
             this.StartWaveRefreshThread();
 

@@ -116,7 +116,7 @@ namespace TELTAFEN
             }
             catch (Exception ex)
             {
-
+                await MessageBox.Show(this, Strings.Strings.Tip_SetFail + ex.Message);
             }
             finally
             {

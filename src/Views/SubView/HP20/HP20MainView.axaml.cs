@@ -72,7 +72,7 @@ namespace TELTAFEN
         protected override async void OnLoaded(RoutedEventArgs e)
         {
             base.OnLoaded(e);
-            InitWave();
+            if (model == null) InitWave();
             _waveRefreshFlag = true;
             StartWaveRefreshThread();
             await manageCMD.GetThermostat();

@@ -103,9 +103,9 @@ namespace TELTAFEN
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await MessageBox.Show(this, Strings.Strings.Tip_SetFail + ex.Message);
             }
             finally
             {
